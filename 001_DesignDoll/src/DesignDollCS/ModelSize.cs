@@ -1,0 +1,83 @@
+using Microsoft.Xna.Framework;
+using PipelineLibrary;
+
+namespace DesignDoll
+{
+	public class ModelSize
+	{
+		public float allHeight = 0;
+		public float faceHeight = 0;
+		public float headsHigh = 0;
+
+		public void Recalculation(UC_ObjectListNode o)
+		{
+			if (o == null || o.type != PropertyWindowType.MODEL) { return; }
+
+			float bodyTop = float.MaxValue;
+			float faceTop = float.MinValue;
+			float bodyBottom = float.MaxValue;
+
+			var p = Contents.baseModel.Meshes[0].MeshParts[0];
+
+			QuatTransform[] transform = new QuatTransform[Contents.baseBoneData.BoneCount];
+			Matrix[] matrix = new Matrix[Contents.baseBoneData.BoneCount];
+
+			transform[0] = Contents.baseBoneData.BindPose[0];
+			for (int i = 1; i < Contents.baseBoneData.BoneCount; i++)
+			{
+				QuatTransform pose = Contents.baseBoneData.BindPose[i];
+				int parent = Contents.baseBoneData.SkeletonHierarchy[i];
+
+				Vector3 v = Vector3.Normalize(pose.Translation);
+				float f = pose.Translation.Length() * o.scaleData[parent].Z
+						+ o.scaleStartOffsetData[parent].Z
+						+ o.scaleEndOffsetData[parent].Z;
+				pose.Translation = v * f;
+
+				transform[i] = pose * transform[Contents.baseBoneData.SkeletonHierarchy[i]];
+			}
+
+			// ScaleOffsetを計算する
+			PropertyWindowAdmin.SetScaleOffset(o, transform, transform);
+
+			for (int i = 0; i < Contents.baseBoneData.BoneCount; i++)
+			{
+				matrix[i] = Contents.InverseBindPoseMatrix[i] *
+							Matrix.CreateScale(o.scaleData[i]) *
+							(Matrix.CreateFromQuaternion(transform[i].Rotation) *
+							 Matrix.CreateTranslation(transform[i].Translation));
+			}
+
+			var vertexData = o.GetVertexData_read();
+
+			for (int i = 0; i < p.NumVertices; i++)
+			{
+				if (ModelParts.ClickPartsList[i] != ModelParts.ClickParts.Body && ModelParts.ClickPartsList[i] != ModelParts.ClickParts.L_Foot) { continue; }
+
+				var v = vertexData[i].Position;
+				var m = new Matrix();
+
+				m = m + matrix[vertexData[i].BlendIndices_0] * vertexData[i].BlendWeight.X;
+				m = m + matrix[vertexData[i].BlendIndices_1] * vertexData[i].BlendWeight.Y;
+				m = m + matrix[vertexData[i].BlendIndices_2] * vertexData[i].BlendWeight.Z;
+				m = m + matrix[vertexData[i].BlendIndices_3] * vertexData[i].BlendWeight.W;
+
+				v = Vector3.Transform(v, m);
+
+				if (ModelParts.ClickPartsList[i] == ModelParts.ClickParts.Body)
+				{
+					if (v.Y < bodyTop) { bodyTop = v.Y; }
+					if (v.Y > faceTop) { faceTop = v.Y; }
+				}
+				else
+				{
+					if (v.Y < bodyBottom) { bodyBottom = v.Y; }
+				}
+			}
+
+			allHeight = faceTop - bodyBottom;
+			faceHeight = faceTop - bodyTop;
+			headsHigh = allHeight / faceHeight;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Resource_Default
+{
+    public class PlaceholderClass
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Resource_Icon
+{
+    public class Class1
+    {
+    }
+}
