@@ -1,6 +1,5 @@
 using System;
 using DesignDoll.Interface;
-using DesignDoll.ModelData;
 using Microsoft.Xna.Framework.Graphics;
 using System.Windows;
 using System.Windows.Media;

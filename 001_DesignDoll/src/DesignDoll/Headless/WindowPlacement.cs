@@ -82,3 +82,16 @@ public struct POINT
 		Y = y;
 	}
 }
+
+// WINDOWPLACEMENT (user32) の構造体
+[Serializable]
+[StructLayout(LayoutKind.Sequential)]
+public struct WINDOWPLACEMENT
+{
+	public int length;
+	public int flags;
+	public int showCmd;
+	public POINT minPosition;
+	public POINT maxPosition;
+	public RECT normalPosition;
+}

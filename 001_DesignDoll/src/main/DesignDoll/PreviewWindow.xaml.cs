@@ -17,7 +17,6 @@ using System.Windows.Forms.Integration;
 using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows.Interop;
 using System.Windows.Automation;
-using Microsoft.Expression.Drawing.Core;
 using DesignDoll;
 
 namespace Interface

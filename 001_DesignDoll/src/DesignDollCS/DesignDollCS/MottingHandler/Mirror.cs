@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Media3D;
 
-using Microsoft.Expression.Drawing.Core;
 
 using BonePair = DesignDoll.Mirror.BonePair;
 

@@ -7,11 +7,9 @@ using System.Windows.Shapes;
 
 using Interface;
 
-using Microsoft.WindowsAPICodePack;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.Xna.Framework;
 
-using PiplineLibrary;
 
 using Microsoft.Win32;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using DesignDoll;
-using XNAContentsReader.Profiles;
 using PipelineLibrary;
 using Microsoft.Xna.Framework;
 

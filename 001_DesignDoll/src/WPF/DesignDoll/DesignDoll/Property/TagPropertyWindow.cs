@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using Interface;
 using Interface.Properties;
 using Microsoft.Xna.Framework.Graphics;
-using PerspectiveLib;
 
 namespace DesignDoll
 {
