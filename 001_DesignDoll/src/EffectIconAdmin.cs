@@ -143,7 +143,7 @@ namespace DesignDoll
         public static void Save(string name, EffectSetting setting)
         {
             string path = EffectFilePath + name + ".nef";
-            Interface.MainWindow.UsingWriteStream<EffectSetting>(setting, path);
+            Interface.MainWindow.UsingWriteStream(setting, path);
         }
 
         public static void AddIcon()

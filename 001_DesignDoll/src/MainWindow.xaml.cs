@@ -22,14 +22,6 @@ namespace Interface
     /// </summary>
     public partial class MainWindow : Window
     {
-		/// <summary>
-		/// 描画クラス
-		/// </summary>
-		public static GraphicsDevice GraphicsDevice
-        {
-			get;
-			set;
-        }
 
 		/// <summary>
 		/// ゲームスレッドとUIスレッドのロック用

@@ -38,8 +38,8 @@ namespace DesignDoll
             previewObj = null;
             DrawMiniViewFlg = false;
             if (EffectAdmin.Settings == null || Interface.MainWindow.DrawStopFlg) return;
-            if (drawType != XNAObject.MainGraphicDeviceDrawType.Normal) return;
-            if (PropertyWindowAdmin.SelectedToolType != PropertyWindowType.POSE) return;
+            if (drawType != XNAObject.MainGraphicDeviceDrawType.NORMAL) return;
+            if (PropertyWindowAdmin.SelectedToolType != TOOLTYPE.POSE) return;
             if (PropertyWindow_Pose.PoseToolActionMode == PropertyWindow_Pose.PoseToolActionType.SelectBox) return;
 
             Interface.MainWindow.GraphicsDevice.SetRenderTarget(miniViewRenderTarget);
@@ -730,9 +730,9 @@ namespace DesignDoll
             }
 
             float ausReturnAngle = 0;
-            switch ((Model.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
+            switch ((AngleIKObject.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
             {
-                case Model.AngleIKMouseMoveAxisType.Spin:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Spin:
                     ausReturnAngle = MathHelper.ToDegrees((float)Math.Atan2(tempSubControllerVec.X * newVec.Y - tempSubControllerVec.Y * newVec.X, Vector2.Dot(tempSubControllerVec, newVec)));
                     ausReturnAngle *= 0.42f;
                     Vector3 targetRootBonePos = Vector3.Transform(ao.tempRootBonePos, PropertyWindow_Pose.SubControllerHitTarget.ObjectNode.worldMatrix);
@@ -741,13 +741,13 @@ namespace DesignDoll
                         ausReturnAngle *= -1;
                     }
                     break;
-                case Model.AngleIKMouseMoveAxisType.X:
+                case AngleIKObject.AngleIKMouseMoveAxisType.X:
                     ausReturnAngle = -(mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.Y:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Y:
                     ausReturnAngle = (mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.XY:
+                case AngleIKObject.AngleIKMouseMoveAxisType.XY:
                     ausReturnAngle = ((mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) - (mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y)) / 2;
                     break;
             }
@@ -780,16 +780,16 @@ namespace DesignDoll
             Vector2 mouseBeforeVec = new Vector2(MouseInfo.BeforeState.X, MouseInfo.BeforeState.Y);
 
             float ausReturnAngle = 0;
-            switch ((Model.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
+            switch ((AngleIKObject.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
             {
-                case Model.AngleIKMouseMoveAxisType.Spin:
-                case Model.AngleIKMouseMoveAxisType.X:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Spin:
+                case AngleIKObject.AngleIKMouseMoveAxisType.X:
                     ausReturnAngle = -(mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.Y:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Y:
                     ausReturnAngle = (mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.XY:
+                case AngleIKObject.AngleIKMouseMoveAxisType.XY:
                     ausReturnAngle = ((mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) - (mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y)) / 2;
                     break;
             }
@@ -861,16 +861,16 @@ namespace DesignDoll
             Vector2 mouseBeforeVec = new Vector2(MouseInfo.BeforeState.X, MouseInfo.BeforeState.Y);
 
             float ausReturnAngle = 0;
-            switch ((Model.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
+            switch ((AngleIKObject.AngleIKMouseMoveAxisType)Interface.Properties.Settings.Default.SliderMouseMoveAxis)
             {
-                case Model.AngleIKMouseMoveAxisType.Spin:
-                case Model.AngleIKMouseMoveAxisType.X:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Spin:
+                case AngleIKObject.AngleIKMouseMoveAxisType.X:
                     ausReturnAngle = -(mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.Y:
+                case AngleIKObject.AngleIKMouseMoveAxisType.Y:
                     ausReturnAngle = (mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) / 2;
                     break;
-                case Model.AngleIKMouseMoveAxisType.XY:
+                case AngleIKObject.AngleIKMouseMoveAxisType.XY:
                     ausReturnAngle = ((mouseBeforeVec.X - PropertyWindow_Pose.TempMousePos.X) - (mouseBeforeVec.Y - PropertyWindow_Pose.TempMousePos.Y)) / 2;
                     break;
             }

@@ -12,7 +12,8 @@ using System.Windows.Media.Imaging;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using VertexC4D_baseModel = PipelineLibrary.BurstHard_Morphing_ModelProcessorLibrary.VertexC4D_baseModel;
+using VertexC4D_baseModel = DesignDoll.VertexC4D_baseModel;
+using Matrix = Microsoft.Xna.Framework.Matrix;
 
 using Interface;
 

@@ -179,9 +179,9 @@ namespace DesignDoll
                         Contents.boxEffect.CurrentTechnique.Passes[0].Apply();
                         Interface.MainWindow.GraphicsDevice.DrawPrimitives(PrimitiveType.LineList, 0, System.Math.Min(0xffff, o.BoxLineVertexBuffer.VertexCount / 2));   //PShader4.0では1つの図形に0xffffが上限らしい
 
-                        if (drawType == XNAObject.MainGraphicDeviceDrawType.PLAINVIETW)
+                        if (drawType == XNAObject.MainGraphicDeviceDrawType.NORMAL)
                         {
-                            if (MouseInfo.toolStatus == MouseInfo.ToolStatusType.NONE)
+                            if (MouseInfo.toolStatus == MouseInfo.ToolStatus.Non)
                             {
                                 if (PropertyWindowAdmin.SelectPropertyWindow == (int)PropertyWindowType.BOX)
                                 {
@@ -415,7 +415,7 @@ namespace DesignDoll
             MouseUnder_HitVertex = new VertexPositionColor[8];
 
             // マウスが操作されていない
-            if (MouseInfo.toolStatus == MouseInfo.ToolStatusType.NONE)
+            if (MouseInfo.toolStatus == MouseInfo.ToolStatus.Non)
             {
                 MouseUnder_HitTag = null;
                 MouseUnder_HitBox = -1;

@@ -52,7 +52,7 @@ namespace DesignDoll
 
 			for (int i = 0; i < p.NumVertices; i++)
 			{
-				if (ModelParts.ClickPartsList[i] != ModelParts.ClickParts.Body && ModelParts.ClickPartsList[i] != ModelParts.ClickParts.L_Foot) { continue; }
+				if (ModelParts.ClickPartsList[i] != ModelParts.ClickParts.Face && ModelParts.ClickPartsList[i] != ModelParts.ClickParts.L_Foot) { continue; }
 
 				var v = vertexData[i].Position;
 				var m = new Matrix();
@@ -64,7 +64,7 @@ namespace DesignDoll
 
 				v = Vector3.Transform(v, m);
 
-				if (ModelParts.ClickPartsList[i] == ModelParts.ClickParts.Body)
+				if (ModelParts.ClickPartsList[i] == ModelParts.ClickParts.Face)
 				{
 					if (v.Y < bodyTop) { bodyTop = v.Y; }
 					if (v.Y > faceTop) { faceTop = v.Y; }

@@ -189,8 +189,8 @@ namespace DesignDoll
 												PoseTagData data = (PoseTagData)AllData.GetData(ucTag.DataKey);
 												for (int i = 0; i < data.userTransform.Count; i++)
 												{
-													UndoAdmin.SetBeforeData(data, "_userTransform", (Matrix)(data.userTransform[i]), i, (-1));
-													UndoAdmin.SetBeforeData(data, "_reverseTransform", (Matrix)(data.reverseTransform[i]), i, (-1));
+													UndoAdmin.SetBeforeData(data, "_userTransform", data.userTransform[i], i, (-1));
+													UndoAdmin.SetBeforeData(data, "_reverseTransform", data.reverseTransform[i], i, (-1));
 												}
 												UndoAdmin.SetBeforeData(data, "SpineTwistAngle", (float)(data.SpineTwistAngle), -1, -1);
 												foreach (ControlObject controller in data.ControlList)
@@ -249,9 +249,9 @@ namespace DesignDoll
 												ScaleTagData data = (ScaleTagData)AllData.GetData(ucTag.DataKey);
 												for (int i = 0; i < data.scaleData.Count; i++)
 												{
-													UndoAdmin.SetBeforeData(data, "_scaleData", (float)(data.scaleData[i]), i, (-1));
-													UndoAdmin.SetBeforeData(data, "_startOffsetData", (float)(data.startOffsetData[i]), i, (-1));
-													UndoAdmin.SetBeforeData(data, "_endOffsetData", (float)(data.endOffsetData[i]), i, (-1));
+													UndoAdmin.SetBeforeData(data, "_scaleData", data.scaleData[i], i, (-1));
+													UndoAdmin.SetBeforeData(data, "_startOffsetData", data.startOffsetData[i], i, (-1));
+													UndoAdmin.SetBeforeData(data, "_endOffsetData", data.endOffsetData[i], i, (-1));
 												}
 											}
 											if (ucTag.type == PropertyWindowType.POSE)
@@ -259,8 +259,8 @@ namespace DesignDoll
 												PoseTagData data = (PoseTagData)AllData.GetData(ucTag.DataKey);
 												for (int i = 0; i < data.userTransform.Count; i++)
 												{
-													UndoAdmin.SetBeforeData(data, "_userTransform", (Matrix)(data.userTransform[i]), i, (-1));
-													UndoAdmin.SetBeforeData(data, "_reverseTransform", (Matrix)(data.reverseTransform[i]), i, (-1));
+													UndoAdmin.SetBeforeData(data, "_userTransform", data.userTransform[i], i, (-1));
+													UndoAdmin.SetBeforeData(data, "_reverseTransform", data.reverseTransform[i], i, (-1));
 												}
 												UndoAdmin.SetBeforeData(data, "SpineTwistAngle", (float)(data.SpineTwistAngle), -1, -1);
 												foreach (ControlObject controller in data.ControlList)
@@ -302,7 +302,7 @@ namespace DesignDoll
 												UndoAdmin.SetBeforeData(data, "Pos_X", (float)(data.Pos_X), -1, -1);
 												UndoAdmin.SetBeforeData(data, "Pos_Y", (float)(data.Pos_Y), -1, -1);
 												UndoAdmin.SetBeforeData(data, "Pos_Z", (float)(data.Pos_Z), -1, -1);
-												UndoAdmin.SetBeforeData(data, "RotQua", (float[])(data.RotQua), -1, -1);
+												UndoAdmin.SetBeforeData(data, "RotQua", data.RotQua, -1, -1);
 											}
 										}
 									}
@@ -330,7 +330,7 @@ namespace DesignDoll
 											for (int i = 0; i < 50; i++)
 											{
 												UndoAdmin.SetBeforeData(data, "_basePositionData", (Vector3)(data.basePositionData[i]), i, (-1));
-												UndoAdmin.SetBeforeData(data, "_lengthData", (float)(data.lengthData[i]), i, (-1));
+												UndoAdmin.SetBeforeData(data, "_lengthData", data.lengthData[i], i, (-1));
 												UndoAdmin.SetBeforeData(data, "_axisX", (Vector3)(data.axisX[i]), i, (-1));
 												UndoAdmin.SetBeforeData(data, "_axisY", (Vector3)(data.axisY[i]), i, (-1));
 												UndoAdmin.SetBeforeData(data, "_axisZ", (Vector3)(data.axisZ[i]), i, (-1));
@@ -402,7 +402,7 @@ namespace DesignDoll
 											if (ucTag.type == PropertyWindowType.IMPORT && ucTag.IsSelected)
 											{
 												ImportTagData data = (ImportTagData)AllData.GetData(ucTag.DataKey);
-												UndoAdmin.SetBeforeData(data, "localOffset", (Vector3)(data.localOffset), -1, -1);
+												UndoAdmin.SetBeforeData(data, "localOffset", data.localOffset, -1, -1);
 											}
 										}
 									}

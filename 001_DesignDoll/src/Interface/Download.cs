@@ -89,7 +89,7 @@ namespace Interface
                     WebResponse response = wr.GetResponse();
                     System.IO.Stream st = response.GetResponseStream();
 
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { SurrogateSelector = new DesignDoll.XnaSurrogateSelector() };
                     bf.Binder = new MainWindow.MyDeserializationBinder();
                     DesignDoll.TwdNode twdn = (DesignDoll.TwdNode)bf.Deserialize(st);
 

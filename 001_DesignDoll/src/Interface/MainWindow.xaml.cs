@@ -338,7 +338,7 @@ namespace Interface
 				string[] args = null;
 				if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
 				{
-					args = AppDomain.CurrentDomain.SetupInformation.ActivationArguments.ActivationData;
+					args = System.Environment.GetCommandLineArgs();
 				}
 				else
 				{
@@ -371,7 +371,7 @@ namespace Interface
 			SurfaceFormat format;
 			DepthFormat depthFormat;
 			int multiSampleCount;
-			if (!GraphicsDevice.Adapter.QueryBackBufferFormat(GraphicsProfile.Reach, SetDeviceParameters.BackBufferFormat, SetDeviceParameters.DepthStencilFormat, SetDeviceParameters.MultiSampleCount, out format, out depthFormat, out multiSampleCount))
+			if (!GraphicsDevice.Adapter.QueryRenderTargetFormat(GraphicsProfile.Reach, SetDeviceParameters.BackBufferFormat, SetDeviceParameters.DepthStencilFormat, SetDeviceParameters.MultiSampleCount, out format, out depthFormat, out multiSampleCount))
 			{
 				//アンチエイリアシング未対応
 				if (multiSampleCount < SetDeviceParameters.MultiSampleCount)

@@ -11,6 +11,10 @@ namespace DesignDoll
 {
     public class AllData
     {
+        // スケッチのペイントテクスチャの大きさ（SketchTagData と同じ 1024×1024）
+        public const int Texture_Width = 1024;
+        public const int Texture_Height = 1024;
+
         private static Dictionary<int,Data> AllDataList;
 
         public static int DataCount

@@ -343,7 +343,7 @@ namespace DesignDoll
                     checkModelCenterHelper(tagData.MinLen.Y, tagData.MaxLen.Y) ||
                     checkModelCenterHelper(tagData.MinLen.Z, tagData.MaxLen.Z))
                 {
-                    if (Interface.MyMessageBoxYesNo.Show(Interface.MainWindow.window, Interface.Properties.Resources.message_importAutoCenter) == Interface.MyMessageBoxYesNo.Result.Yes)
+                    if (Interface.MyMessageBoxYesNo.Show(Interface.MainWindow.window, Interface.Properties.Resources.message_importAutoCenter) == Interface.MyMessageBoxYesNo.Resulut.YES)
                     {
                         Vector3 pically = -(tagData.MaxLen + tagData.MinLen) * 0.5f;
                         for (int i = 0; i < tagData.positionList.Count; i++)

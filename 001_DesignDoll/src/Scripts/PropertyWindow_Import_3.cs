@@ -97,7 +97,7 @@ namespace DesignDoll
             }
 
             // マニピュレータ表示設定
-            if (MouseInfo.toolStatus != MouseInfo.ToolStatus.MouseMove)
+            if (MouseInfo.toolStatus != MouseInfo.ToolStatus.Drag_3DViewStart)
             {
                 // マニピュレータの表示設定
                 Interface.MainWindow.GraphicsDevice.BlendState = BlendState.AlphaBlend;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using System.Windows.Media;
-using XNAObject;
 using Interface;
 using System.Windows.Media.Effects;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -45,7 +44,7 @@ namespace DesignDoll
             dynamic xna = MainWindow.MainFunc;
             xna[8] = new Func<bool>(() =>
             {
-                dynamic resource = XNAObject.XNAObject.ResourceData;
+                dynamic resource = XNAObject.ResourceData;
                 return
                     (
                         resource[6] <= 12

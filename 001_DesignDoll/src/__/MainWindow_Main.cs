@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using DesignDoll;
-using DesignDoll.PreviewIcon;
 using System.ComponentModel.Design;
 using System.Windows.Input.Manipulations;
 using System.Deployment.Application;
@@ -78,7 +77,7 @@ namespace Interface
 				case DrawModeType.CustomCameraScreenShot:
 					try
 					{
-						var temp_rect = this.ScreenShotRect;
+						var temp_rect = MainWindow.ScreenShotRect;
 						if(temp_rect.Width >= 0 && temp_rect.Height > 0)
 						{
 							int TexWidth = 0;
@@ -429,19 +428,24 @@ namespace Interface
 			}
 			else if(header.Equals(Properties.Resources.string_3dView))//背景を読み込む
 			{
-				BackGroundTexture.ReadImage(true);
+				BackGroundTexture.ReadImage(true, "");
 			}
 			else if(header.Equals(Properties.Resources.string_cameraView))//ワーキングの背景を読み込む
 			{
-				BackGroundTexture.ReadImage(false);
+				BackGroundTexture.ReadImage(false, "");
 			}
+		}
+		
+		void UploadMenuItem_Click(object sender, RoutedEventArgs e)//Doll Atelierへアップロード
+		{
+			UploadWindow.Show(this);
 		}
 		
 		#region pose関連のボタン
 
 		public static void ChangeTool(string name = "")
 		{
-			if(MouseInfo.toolStatus != MouseInfo.ToolStatus.Init && name == "")
+			if(MouseInfo.toolStatus != MouseInfo.ToolStatus.Non && name == "")
 			{
 				return;
 			}

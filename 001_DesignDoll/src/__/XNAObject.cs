@@ -1,5 +1,5 @@
 using System;
-using DesignDoll.Interface;
+using Interface;
 using Microsoft.Xna.Framework.Graphics;
 using System.Windows;
 using System.Windows.Media;

@@ -1,4 +1,4 @@
-using DesignDoll.XNAObject;
+using static DesignDoll.XNAObject;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

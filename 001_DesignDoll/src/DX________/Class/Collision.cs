@@ -236,12 +236,12 @@ namespace DesignDoll
             if (hand)
             {
                 ChangeMesh(SelectMeshType.Hand);
-                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.handL])
+                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.L_Hand])
                 {
                     HitTestHelper(o, ray, false, false, handVertexData, null,
                         o.leftHandMat, o.leftHandWorld, handModelSphere, ModelParts.ClickParts.L_Hand);
                 }
-                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.handR])
+                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.R_Hand])
                 {
                     HitTestHelper(o, ray, false, false, handVertexData, null,
                         o.rightHandMat, o.rightHandWorld, handModelSphere, ModelParts.ClickParts.R_Hand);
@@ -251,12 +251,12 @@ namespace DesignDoll
             if (foot)
             {
                 ChangeMesh(SelectMeshType.Foot);
-                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.footL])
+                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.L_Foot])
                 {
                     HitTestHelper(o, ray, false, false, footVertexData, null,
                         o.leftFootMat, o.leftFootWorld, footModelSphere, ModelParts.ClickParts.L_Foot);
                 }
-                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.footR])
+                if (o.VisiblePartsFlg[(int)ModelParts.DrawParts.R_Foot])
                 {
                     HitTestHelper(o, ray, false, false, footVertexData, null,
                         o.rightFootMat, o.rightFootWorld, footModelSphere, ModelParts.ClickParts.R_Foot);

@@ -64,7 +64,7 @@ namespace DesignDoll
 
                     fs.Seek(thumbnailEndPos, SeekOrigin.Begin);
 
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter { SurrogateSelector = new XnaSurrogateSelector() };
                     formatter.Serialize(fs, node);
                 }
             }
@@ -101,7 +101,7 @@ namespace DesignDoll
                     int readsubver = reader.ReadInt32();
 
                     //バイナリフォーマットを実装
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter { SurrogateSelector = new XnaSurrogateSelector() };
                     formatter.Binder = new MainWindow.MyDeserializationBinder();// 逆シリアル化時のクラスの関連付け
 
                     if (readtype == 1002 && readver == 616 && readsubver == 20120808)
@@ -224,7 +224,7 @@ namespace DesignDoll
                         //デフォルトモデルに行きます
                         defaultModelFlg = true;
                         Twd.SoftwereClear();
-                        Twd.AddObject(node);
+                        Twd.AddObject(node, true, true, true, true, false);
                         PropertyWindowAdmin.SelectPropertyWindowAllChanged();
                         Twd.UsingFileName = file.FullName;//保存ファイル名をセット
                         Twd.AllDataChangeFlg = false;

@@ -11,6 +11,7 @@ using System.IO;
 
 namespace DesignDoll
 {
+    using Properties = Interface.Properties;
     class NumberScreenShot
     {
         static int tempSizeW=0;

@@ -237,7 +237,7 @@ namespace Interface {
                 }
                 twdNode.ObjetList.Add(objNode);
 
-                BinaryFormatter bf = new BinaryFormatter();
+                BinaryFormatter bf = new BinaryFormatter { SurrogateSelector = new XnaSurrogateSelector() };
                 bf.Serialize(twdStream, twdNode);
                 #endregion twdファイルの生成
 

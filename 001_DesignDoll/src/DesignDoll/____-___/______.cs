@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using DesignDoll.Interface;
+using Interface;
 
 namespace DesignDoll
 {

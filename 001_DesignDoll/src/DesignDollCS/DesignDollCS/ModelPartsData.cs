@@ -7,8 +7,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 using System.Runtime.Serialization;
 
-using VertexC4D_baseModel = BasicModel.VertexC4D_baseModel;
-using VertexC4D_uvModel =BasicModel.VertexC4D_uvModel;
+using VertexC4D_baseModel = DesignDoll.VertexC4D_baseModel;
+using VertexC4D_uvModel =DesignDoll.VertexC4D_uvModel;
 
 namespace DesignDoll
 {

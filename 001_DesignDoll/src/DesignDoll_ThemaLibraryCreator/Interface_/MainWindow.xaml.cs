@@ -1,7 +1,5 @@
 #region
 
-using Microsoft.Expression.Drawing;
-using Microsoft.Expression.Drawing.Core;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
@@ -13,8 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
-using XNAContentsReader;
-using XNATaitgeView;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using DesignDoll;
@@ -24,11 +20,7 @@ using DesignDoll;
 
 namespace Interface {
 	public partial class MainWindow : Window, IComponentConnector {
-		public static MainWindow window;
 
-		private static Point _clickPos = new Point();
-		public static UC_ObjectListNode _ClickObj;
-		public static UC_Tag _ClickTag;
 
 		private static void ChangeIsChecked(ToggleButton b, bool flg) {
 			if (b.IsChecked != flg) {
@@ -44,7 +36,6 @@ namespace Interface {
 
 		#region 左ボタン
 
-		DateTime beforeChangeTime = DateTime.Now;
 
 		public void ChangeTopMost(bool setFlg) {
 			
@@ -148,7 +139,7 @@ namespace Interface {
 
 			if (b.IsChecked == true) {
 				b.IsChecked = false;
-				if (MouseInfo.toolStatus != MouseInfo.MouseStatus.Normal) {
+				if (MouseInfo.toolStatus != MouseInfo.ToolStatus.Non) {
 					return;
 				}
 				ChangeTool(b.Name);
@@ -516,7 +507,7 @@ namespace Interface {
 		/// <param name="sender">動作させたデザインドール</param>
 		/// <param name="e">イベント引数</param>
 		private void BorderMouseUp(object sender, MouseButtonEventArgs e) {
-			if (MouseInfo.toolStatus != MouseInfo.MouseStatus.Normal) {
+			if (MouseInfo.toolStatus != MouseInfo.ToolStatus.Non) {
 				return;
 			}
 
@@ -677,7 +668,7 @@ namespace Interface {
 		}
 
 		private void ObjectListMouseMove(object sender, MouseEventArgs e) {
-			if (MouseInfo.toolStatus != MouseInfo.MouseStatus.Normal) {
+			if (MouseInfo.toolStatus != MouseInfo.ToolStatus.Non) {
 				return;
 			}
 			if (e.LeftButton != MouseButtonState.Pressed) {

@@ -108,7 +108,7 @@ namespace DesignDoll
             bool MoveFlg = false;
             if (drawType == MainGraphicDeviceDrawType.NORMAL)
             {
-                if ((MouseInfo.toolStatus != MouseInfo.TOOLSTATUS.Non && MouseInfo.ToolActionFlg && PropertyWindowAdmin.SelectPropertyWindow != 6) || CameraHelperTool.mode != CameraHelperTool.CameraHelperMode.Non
+                if ((MouseInfo.toolStatus != MouseInfo.ToolStatus.Non && MouseInfo.ToolActionFlg && PropertyWindowAdmin.SelectPropertyWindow != 6) || CameraHelperTool.mode != CameraHelperTool.ToolType.none
                     || Camera.mode == Camera.CameraMode.MainView_CR || Camera.mode == Camera.CameraMode.MainView_R || Camera.mode == Camera.CameraMode.MainView_S || Camera.mode == Camera.CameraMode.MainView_T
                 )
                 {
@@ -372,7 +372,7 @@ namespace DesignDoll
                 XNAObject.MySpriteBatch.End();
                 MainWindow.setDefaultDepthStencilState();
 
-                MainWindow.GraphicsDevice.Present(SourRect, DistRect, MainWindow.window.windowHandle);
+                MainWindow.GraphicsDevice.Present();
             }
             catch (DeviceLostException)
             {

@@ -11,7 +11,7 @@ namespace DesignDoll
 			object ret = null;
 			using (MemoryStream memStream = new MemoryStream())
 			{
-				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				BinaryFormatter binaryFormatter = new BinaryFormatter { SurrogateSelector = new XnaSurrogateSelector() };
 				binaryFormatter.Serialize(memStream, target);
 				memStream.Position = 0;
 				ret = binaryFormatter.Deserialize(memStream);

@@ -19,7 +19,7 @@ namespace Interface
 
         public static void Init()
         {
-            if (!MainWindow.UsingReadStream(SettingFilePath, out setting))
+            if (!MainWindow.UsingReadStream(SettingFilePath, ref setting))
             {
                 setting = new KeyConfigNodeVer3_8_0();
                 MainWindow.UsingWriteStream(setting, SettingFilePath);
@@ -116,12 +116,12 @@ namespace Interface
                 }
             }, w.MenuItem_CAMERAVIEW_CHANGE));
 
-            shortCutList.Add("SELECTCAMRA_NEXT", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Next, ModifierKeys.None)), setting.SELECTCAMRA_NEXT, () => { CustomCamera.ChangeNextCamera(); }, w.MenuItem_SELECTCAMRA_NEXT));
+            shortCutList.Add("SELECTCAMRA_NEXT", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Next, ModifierKeys.None)), setting.SELECTCAMRA_NEXT, () => { CustomCamera.ChangeNextCamera(false); }, w.MenuItem_SELECTCAMRA_NEXT));
             shortCutList.Add("SELECTCAMRA_BACK", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Prior, ModifierKeys.None)), setting.SELECTCAMRA_BACK, () => { CustomCamera.ChangeNextCamera(true); }, w.MenuItem_SELECTCAMRA_BACK));
             
-            shortCutList.Add("CAMERAVIEW_to_MAINVIEW", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Right, ModifierKeys.None)), setting.CAMERAVIEW_to_MAINVIEW, () => { CustomCamera.MainView2CameraView(); }, w.MenuItem_CAMERAVIEW_to_MAINVIEW));
+            shortCutList.Add("CAMERAVIEW_to_MAINVIEW", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Right, ModifierKeys.None)), setting.CAMERAVIEW_to_MAINVIEW, () => { CustomCamera.MainView2CameraView(true); }, w.MenuItem_CAMERAVIEW_to_MAINVIEW));
             shortCutList.Add("MAINVIEW_to_CAMERAVIEW", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Left, ModifierKeys.None)), setting.MAINVIEW_to_CAMERAVIEW, () => { CustomCamera.MainView2CameraView(false); }, w.MenuItem_MAINVIEW_to_CAMERAVIEW));
-            shortCutList.Add("MAINVIEW_to_NEWCAMERAVIEW", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Left, ModifierKeys.Control)), setting.MAINVIEW_to_NEWCAMERAVIEW, () => { CustomCamera.AddNewCamera(); }, w.MenuItem_MAINVIEW_to_NEWCAMERAVIEW));
+            shortCutList.Add("MAINVIEW_to_NEWCAMERAVIEW", new MyShortCutKey(new MyKeyPair(new MyKey(Key.Left, ModifierKeys.Control)), setting.MAINVIEW_to_NEWCAMERAVIEW, () => { CustomCamera.AddNewCamera(1); }, w.MenuItem_MAINVIEW_to_NEWCAMERAVIEW));
 
             shortCutList.Add("SELECT_IMPORTTAG", new MyShortCutKey(new MyKeyPair(new MyKey(Key.F1, ModifierKeys.Control)), setting.SELECT_IMPORTTAG, () => { MainWindow.ChangeTool("SelectImportTag"); }, null));
             shortCutList.Add("SELECT_SKETCHTAG", new MyShortCutKey(new MyKeyPair(new MyKey(Key.F2, ModifierKeys.Control)), setting.SELECT_SKETCHTAG, () => { MainWindow.ChangeTool("SelectSketchTag"); }, null));
@@ -147,7 +147,7 @@ namespace Interface
         
         public static void Load()
         {
-            if (!MainWindow.UsingReadStream(SettingFilePath, out setting))
+            if (!MainWindow.UsingReadStream(SettingFilePath, ref setting))
             {
                 setting = new KeyConfigNodeVer3_8_0();
                 MainWindow.UsingWriteStream(setting, SettingFilePath);

@@ -110,7 +110,7 @@ namespace Interface
             if (o.VisiblePartsFlg[num] != set)
             {
                 change = true;
-                UndoAction undoCommand = new UndoAction();
+                DesignDoll.UndoAction undoCommand = new DesignDoll.UndoAction();
                 undoCommand.SetAfter(o.ChangeVisiblePartsFlg, num, set);
                 undoCommand.SetBefore(o.ChangeVisiblePartsFlg, num, o.VisiblePartsFlg[num]);
                 undoCommand.After();

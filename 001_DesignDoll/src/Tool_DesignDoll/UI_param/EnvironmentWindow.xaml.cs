@@ -613,7 +613,7 @@ namespace Interface
 									string message = string.Format(Interface.Properties.Resources.message_changeKey, addItem.Content.ToString(), key);
 									switch (MyMessageBoxYesNo.Show(this, message))
 									{
-										case MyMessageBoxYesNo.Resulut.Yes:
+										case MyMessageBoxYesNo.Resulut.YES:
 											// すでに重複がある場合にやめるを選択した場合の対策
 											SelectionChangedReturnFlg = true;
 											if(c.Items.Count < 3)

@@ -13,7 +13,6 @@ namespace DesignDoll
 
     using Interface;
     using Interface.Properties;
-    using Library;
 
     using Point = System.Windows.Point;
 
@@ -48,7 +47,7 @@ namespace DesignDoll
             object mainFunc = typeof(MainWindow).GetField("MainFunc").GetValue(null);
             ((dynamic)mainFunc)[11] = new Func<bool>(() =>
             {
-                object tmp = typeof(Library.XNAObject).GetField("ResourceData").GetValue(null);
+                object tmp = typeof(XNAObject).GetField("ResourceData").GetValue(null);
                 return (1 <= ((dynamic)tmp)[8])
                     && (((dynamic)tmp)[8] <= 12)
                     && (1 <= ((dynamic)tmp)[9])

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using DesignDoll;
 using Interface.Properties;
 
 namespace Interface
@@ -231,7 +232,7 @@ namespace Interface
 
             if (header.Equals(Interface.Properties.Resources.string_del))
             {
-                if (MyMessageBoxYesNo.Show(MainWindow.window, Interface.Properties.Resources.message_del) == System.Windows.Forms.DialogResult.None)
+                if (MyMessageBoxYesNo.Show(MainWindow.window, Interface.Properties.Resources.message_del) == MyMessageBoxYesNo.Resulut.YES)
                 {
                     string filePath = MainWindow.GetAppDataFilePath(MainWindow.GetAppDataFilePathType.handLibrary) + "\\" + icon.node.fileName;
                     if (File.Exists(filePath))

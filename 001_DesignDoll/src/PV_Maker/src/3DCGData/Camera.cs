@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Xml.Serialization;
 using Interface;
 using PipelineLibrary;
+using Matrix = Microsoft.Xna.Framework.Matrix;
 
 namespace DesignDoll
 {
@@ -217,7 +218,7 @@ namespace DesignDoll
             // ホイール あれバックかな　移動は出来ないけどズーム
             if (MouseInfo.MouseMoveWheel != 0.0f)
             {
-                if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainCameraView)
+                if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainView)
                 {
                     Zoom(WorkingTagCamera, WorkingTagCamera._len, -MouseInfo.MouseMoveWheel * 0.5f);
                 }
@@ -254,7 +255,7 @@ namespace DesignDoll
                         // alt + shift + ctrl キーが押されていて &&左クリック又は右クリック
                         if (alt && shift && ctrl && (mouse_r_pressed || mouse_l_pressed))
                         {
-                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainCameraView)
+                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainView)
                             {
                                 // FKの回転モードに
                                 mode = CameraMode.MainView_CR;
@@ -286,7 +287,7 @@ namespace DesignDoll
                             || (mouse_r_pressed && alt && shift && !ctrl)
                             || (mouse_r_pressed && !alt && !shift && ctrl))
                         {
-                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainCameraView)
+                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainView)
                             {
                                 mode = CameraMode.MainView_S;
                                 temp_x = MouseInfo.BeforeState.X;
@@ -306,7 +307,7 @@ namespace DesignDoll
                             // 左クリック ※keyにaltとか入ってるからそれは除外
                             || (mouse_l_pressed && alt && !shift && !ctrl))
                         {
-                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainCameraView)
+                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainView)
                             {
                                 mode = CameraMode.MainView_R;
                                 temp_x = MouseInfo.BeforeState.X;
@@ -328,7 +329,7 @@ namespace DesignDoll
                             || (mouse_l_pressed && alt && shift && !ctrl) 
                             || (mouse_r_pressed && alt && !shift && !ctrl && Interface.Properties.Settings.Default.AltAndRightMouseCheckFlg))
                         {
-                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainCameraView)
+                            if (MouseInfo.mouseOnViewType == MouseInfo.MouseOnViewType.MainView)
                             {
                                 mode = CameraMode.MainView_T;
                                 temp_x = MouseInfo.BeforeState.X;

@@ -128,7 +128,7 @@ namespace DesignDoll{
 
                 Interface.MainWindow.GraphicsDevice.SetVertexBuffer(null);
 
-                UVpart.VertexBuffer.SetData<MyLib.VertexC4D_uvModel>(listNode.UVvertexData);
+                UVpart.VertexBuffer.SetData<VertexC4D_uvModel>(listNode.UVvertexData);
                 Interface.MainWindow.GraphicsDevice.SetVertexBuffer(UVpart.VertexBuffer);
                 Interface.MainWindow.GraphicsDevice.Indices = UVpart.IndexBuffer;
 
@@ -222,7 +222,7 @@ namespace DesignDoll{
         public static void MakePaintTexture(XNAObject.MainGraphicDeviceDrawType drawType){
 
             ///以下、DesignDoll時のみの特殊処理
-            if (drawType != XNAObject.MainGraphicDeviceDrawType.SCREEN) return;
+            if (drawType != XNAObject.MainGraphicDeviceDrawType.NORMAL) return;
 
             if (!DrawFlg || paintObj == null || paintTagData == null) return;
 
@@ -281,7 +281,7 @@ namespace DesignDoll{
             EffectParameterAdmin.SetModelData(paintObj);
             Interface.MainWindow.GraphicsDevice.SetVertexBuffer(null);
             Contents.baseModel.Meshes[0].MeshParts[0].Effect.CurrentTechnique = Contents.baseModel.Meshes[0].Effects[0].Techniques["PaintDepth"];
-            Contents.baseModel.Meshes[0].MeshParts[0].VertexBuffer.SetData<MyLib.VertexC4D_baseModel>(paintObj.GetVertexData_read());
+            Contents.baseModel.Meshes[0].MeshParts[0].VertexBuffer.SetData<VertexC4D_baseModel>(paintObj.GetVertexData_read());
             Contents.baseModel.Meshes[0].Draw();
         }
 
@@ -321,7 +321,7 @@ namespace DesignDoll{
             ModelMeshPart UVpart = Contents.uvModel.Meshes[0].MeshParts[0];
             EffectParameterAdmin.SetModelData(paintObj);
             Interface.MainWindow.GraphicsDevice.SetVertexBuffer(null);
-            UVpart.VertexBuffer.SetData<MyLib.VertexC4D_uvModel>(paintObj.UVvertexData);
+            UVpart.VertexBuffer.SetData<VertexC4D_uvModel>(paintObj.UVvertexData);
             Interface.MainWindow.GraphicsDevice.SetVertexBuffer(UVpart.VertexBuffer);
             Interface.MainWindow.GraphicsDevice.Indices = UVpart.IndexBuffer;
 

@@ -695,11 +695,11 @@ namespace DesignDoll
         /// <param name="drawType">描画タイプ</param>
         public override void BeforeDraw(XNAObject.MainGraphicDeviceDrawType drawType)
         {
-            if (drawType != XNAObject.MainGraphicDeviceDrawType.ModelAll)
+            if (drawType != XNAObject.MainGraphicDeviceDrawType.NORMAL)
                 return;
             if (PropertyWindowAdmin.SelectedToolType != TOOLTYPE.POSITION)
                 return;
-            if(MouseInfo.toolStatus != MouseInfo.ToolStatus.None)
+            if(MouseInfo.toolStatus != MouseInfo.ToolStatus.Non)
                 return;
 
             MainWindow.GraphicsDevice.BlendState = BlendState.AlphaBlend;
@@ -798,7 +798,7 @@ namespace DesignDoll
          {
              if (PropertyWindowAdmin.SelectedToolType != TOOLTYPE.POSITION)
                  return;
-             if (MouseInfo.toolStatus != MouseInfo.ToolStatus.None)
+             if (MouseInfo.toolStatus != MouseInfo.ToolStatus.Non)
                  return;
 
              if (MainWindow.window.CheckBox_CameraManipurator.IsChecked)

@@ -1,6 +1,4 @@
 using DesignDoll;
-using DesignDoll.SilhouetteExtractor;
-using DesignDoll.String;
 using Interface.Properties;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
@@ -9,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
-using System.Management;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -47,8 +44,8 @@ namespace Interface
 							}
 							if (window.CustomCameraExpander.IsExpanded && VisualTreeHelper.HitTest(this.CameraViewBorder, e.GetPosition(this.CameraViewBorder)) != null)
 							{
-								MyMessageBoxResult myMessageBoxResult = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
-								if (myMessageBoxResult == MyMessageBoxResult.Yes)
+								MyMessageBoxYesNo.Resulut myMessageBoxResult = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+								if (myMessageBoxResult == MyMessageBoxYesNo.Resulut.YES)
 								{
 									BackGroundTexture.ReadImage(false, text);
 									return;
@@ -57,8 +54,8 @@ namespace Interface
 							}
 							else
 							{
-								MyMessageBoxResult myMessageBoxResult2 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
-								if (myMessageBoxResult2 == MyMessageBoxResult.Yes)
+								MyMessageBoxYesNo.Resulut myMessageBoxResult2 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+								if (myMessageBoxResult2 == MyMessageBoxYesNo.Resulut.YES)
 								{
 									BackGroundTexture.ReadImage(true, text);
 									return;
@@ -68,8 +65,8 @@ namespace Interface
 						}
 						else
 						{
-							MyMessageBoxResult myMessageBoxResult3 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
-							if (myMessageBoxResult3 == MyMessageBoxResult.Yes)
+							MyMessageBoxYesNo.Resulut myMessageBoxResult3 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+							if (myMessageBoxResult3 == MyMessageBoxYesNo.Resulut.YES)
 							{
 								PropertyWindow_Import.ObjFileDropAction(text);
 								return;
@@ -79,8 +76,8 @@ namespace Interface
 					}
 					else
 					{
-						MyMessageBoxResult myMessageBoxResult4 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
-						if (myMessageBoxResult4 == MyMessageBoxResult.Yes)
+						MyMessageBoxYesNo.Resulut myMessageBoxResult4 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+						if (myMessageBoxResult4 == MyMessageBoxYesNo.Resulut.YES)
 						{
 							Twd.ReadTwd(true, text, true, true);
 							return;
@@ -99,7 +96,7 @@ namespace Interface
 				}
 				if (text4.Length < 30 && text4[0] == 'D' && text4[1] == 'A')
 				{
-					DesignDoll.Download.DAnumber = text4;
+					Download.DAnumber = text4;
 					return;
 				}
 				if (text4.Contains("http://gallery.example/works/portfolio-items/"))
@@ -107,7 +104,7 @@ namespace Interface
 					Match match = new Regex("da\\d+").Match(text4);
 					if (match.Success)
 					{
-						DesignDoll.Download.DAnumber = match.Value.Replace("da", "DA");
+						Download.DAnumber = match.Value.Replace("da", "DA");
 						return;
 					}
 				}
@@ -116,7 +113,7 @@ namespace Interface
 					Match match2 = new Regex("DA\\d+").Match(text4);
 					if (match2.Success)
 					{
-						DesignDoll.Download.DAnumber = match2.Value;
+						Download.DAnumber = match2.Value;
 						return;
 					}
 				}
@@ -318,8 +315,8 @@ namespace Interface
 									fileStream3.Write(array7, 0, (int)memoryStream3.Length);
 								}
 							}
-							HandLibraryNode handLibraryNode2 = null;
-							MainWindow.UsingReadStream<HandLibraryNode>(text7, ref handLibraryNode2);
+							FootLibraryNode handLibraryNode2 = null;
+							MainWindow.UsingReadStream<FootLibraryNode>(text7, ref handLibraryNode2);
 							if (handLibraryNode2 != null)
 							{
 								handLibraryNode2.fileName = text6 + ".fld";
@@ -393,7 +390,7 @@ namespace Interface
 			try
 			{
 				fileStream = new FileStream(path, FileMode.Create);
-				new BinaryFormatter().Serialize(fileStream, writeObject);
+				new BinaryFormatter { SurrogateSelector = new XnaSurrogateSelector() }.Serialize(fileStream, writeObject);
 				fileStream.Close();
 			}
 			catch (UnauthorizedAccessException)
@@ -426,7 +423,7 @@ namespace Interface
 				fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
 				setObject = (T)new BinaryFormatter
 				{
-					Binder = new MainWindow.MyDeserializationBinder()
+					Binder = new MainWindow.MyDeserializationBinder(), SurrogateSelector = new XnaSurrogateSelector()
 				}.Deserialize(fileStream);
 			}
 			catch

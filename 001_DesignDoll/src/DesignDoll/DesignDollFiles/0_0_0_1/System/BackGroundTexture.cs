@@ -147,13 +147,13 @@ namespace DesignDoll
                 }
                 catch
                 {
-                    DesignDoll.Interface.MyMessageBox.Show(DesignDoll.Interface.MainWindow.window, String.Format(DesignDoll.Interface.Properties.Resources.message_error, DesignDoll.Interface.Properties.Resources.string_importFile), false);
+                    global::Interface.MyMessageBox.Show(global::Interface.MainWindow.window, String.Format(global::Interface.Properties.Resources.message_error, global::Interface.Properties.Resources.string_importFile), false);
                     return;
                 }
 
                 if (fcb.PixelWidth < 1 || fcb.PixelHeight < 1)
                 {
-                    DesignDoll.Interface.MyMessageBox.Show(DesignDoll.Interface.MainWindow.window, String.Format(DesignDoll.Interface.Properties.Resources.message_error, DesignDoll.Interface.Properties.Resources.string_importFile), false);
+                    global::Interface.MyMessageBox.Show(global::Interface.MainWindow.window, String.Format(global::Interface.Properties.Resources.message_error, global::Interface.Properties.Resources.string_importFile), false);
                     return;
                 }
 
