@@ -28,6 +28,13 @@ namespace DesignDoll.Tests
         }
 
         [Fact]
+        public void ScenesAreStampedWithTheFourPartProgramVersion()
+        {
+            // Twd.SaveAction writes it into every .twd; files below 3950 get their cameras reset on loading
+            Assert.Equal(3980, NetworkCheck.GetThisVer());
+        }
+
+        [Fact]
         public void QuatTransformAppliesTheLeftOneFirst()
         {
             QuatTransform local = new QuatTransform(Quaternion.Identity, new Vector3(1, 0, 0));

@@ -376,7 +376,7 @@ namespace Interface
 			{
 				try
 				{
-					System.Diagnostics.Process.Start("http://www.product-home.example");
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.product-home.example") { UseShellExecute = true });
 				}
 				catch
 				{
@@ -387,7 +387,7 @@ namespace Interface
 			{
 				try
 				{
-					System.Diagnostics.Process.Start("http://www.community-gallery.example");
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.community-gallery.example") { UseShellExecute = true });
 				}
 				catch
 				{

@@ -19,7 +19,7 @@ namespace DesignDoll
 
         public ReadOnlyCollection<QuatTransform> reverseTransform { get; protected set; }
 
-        //0:腰 1:体 2:首 3,4:左右の手(AngleIK) 5,6:左右の足(AngleIK) 7:腰の回転 8:首 9:頭 10,11:左右の肩 12,13:左右の手 14,15:左右の足 (FK)
+        //0:腰 1:首(背骨の先) 2:体(背骨の中ほど) 3,4:左右の手(AngleIK) 5,6:左右の足(AngleIK) 7:腰の回転 8:首 9:頭 10,11:左右の肩 12,13:左右の手 14,15:左右の足 (FK)
         public ReadOnlyCollection<ControlObject> ControlList { get; protected set; }
 
         //背骨のひねり
@@ -51,8 +51,8 @@ namespace DesignDoll
 
             ControlList = new ReadOnlyCollection<ControlObject>(new ControlObject[] {
                 new ControlObject(ControlObject.ControlType.IK_FIRST, Vector3.One, 0, Quaternion.Identity),
-                new ControlObject(ControlObject.ControlType.IK_SECOND, Vector3.One, 5, Quaternion.Identity),
                 new ControlObject(ControlObject.ControlType.IK_SECOND, Vector3.One, 6, Quaternion.Identity),
+                new ControlObject(ControlObject.ControlType.IK_SECOND, Vector3.One, 5, Quaternion.Identity),
                 new AngleIKObject(10, 12),
                 new AngleIKObject(15, 17),
                 new AngleIKObject(19, 21),

@@ -451,7 +451,7 @@ namespace Interface {
 
         private void JumpUploadingTermsOfUse(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             try {
-                System.Diagnostics.Process.Start(Properties.Resources.string_DA_URL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Properties.Resources.string_DA_URL) { UseShellExecute = true });
             } catch {
                 MyMessageBox.Show(MainWindow.window, string.Format(Properties.Resources.message_error, Properties.Resources.string_brouser));
             }

@@ -455,7 +455,7 @@ namespace Interface {
 			else if (name.Equals(Properties.Resources.string_dollAtelier)) {
 				//フォーラム
 				try {
-					System.Diagnostics.Process.Start("http://forum.example");
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://forum.example") { UseShellExecute = true });
 				}
 				catch {
 					MyMessageBox.Show(window, string.Format(Properties.Resources.message_error, Properties.Resources.string_brouser), false);

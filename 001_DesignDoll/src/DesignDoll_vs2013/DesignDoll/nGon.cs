@@ -26,7 +26,7 @@ namespace DesignDoll
         /// <summary>
         /// 外周の頂点番号loopを三角形に分割し、頂点番号を3つずつ並べて返す(向きはloopと同じ)
         /// </summary>
-        public static List<int> Triangulate(IList<Vector3> positions, IList<int> loop)
+        private static List<int> Triangulate(IList<Vector3> positions, IList<int> loop)
         {
             List<int> rest = new List<int>(loop);
             List<int> result = new List<int>();

@@ -11,8 +11,8 @@ namespace DesignDoll
         public enum ControllPosition
         {
             Waist_Pos = 0,
-            Body_Pos = 1,
-            Neck_Pos = 2,
+            Neck_Pos = 1,
+            Body_Pos = 2,
             LeftHand_Pos = 3,
             RightHand_Pos = 4,
             LeftFoot_Pos = 5,
