@@ -26,6 +26,7 @@ namespace DesignDoll
             RightHand_Rot = 13,
             LeftLeg_Rot = 14,
             RightLeg_Rot = 15,
+            //16～18はControlList(0～15)に無い番号：体の回転ボタン(HumanControl_Rot_Body)は人型パネルに無く、選べば選択が外れるだけ
             Body_Rot = 16,
             BodyX_Rot = 17,
             BodyZ_Rot = 18,
