@@ -14,8 +14,7 @@ namespace Microsoft.Expression.Media
 {
 	public enum UnitType
 	{
-		Pixel,
-		Percent
+		Pixel
 	}
 }
 
@@ -79,7 +78,7 @@ namespace Microsoft.Expression.Shapes
 			{
 				double rx = size.Width / 2;
 				double ry = size.Height / 2;
-				double thickness = ArcThicknessUnit == UnitType.Pixel ? ArcThickness : ArcThickness * Math.Min(rx, ry);
+				double thickness = ArcThickness;
 				double innerX = Math.Max(0, rx - thickness);
 				double innerY = Math.Max(0, ry - thickness);
 				double sweep = Math.Max(-360, Math.Min(360, EndAngle - StartAngle));

@@ -13,7 +13,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 {
 	public enum CommonFileDialogResult
 	{
-		None,
 		Ok,
 		Cancel
 	}

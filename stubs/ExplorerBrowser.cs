@@ -50,7 +50,6 @@ namespace Microsoft.WindowsAPICodePack.Controls
 {
 	public enum PaneVisibilityState
 	{
-		DoNotCare,
 		Hide,
 		Show
 	}

@@ -30,24 +30,6 @@ namespace Interface
             set { SetValue(SliderValueProperty, value); }
         }
 
-        /// <summary>
-        /// 最小値
-        /// </summary>
-        public double Minimum
-        {
-            get { return MainSlider.Minimum; }
-            set { MainSlider.Minimum = value; }
-        }
-
-        /// <summary>
-        /// 最大値
-        /// </summary>
-        public double Maximum
-        {
-            get { return MainSlider.Maximum; }
-            set { MainSlider.Maximum = value; }
-        }
-
         private static object CoerceSliderValue(DependencyObject d, object value)
         {
             Slider s = ((UC_Slider)d).MainSlider;
