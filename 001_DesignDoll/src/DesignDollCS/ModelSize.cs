@@ -19,34 +19,13 @@ namespace DesignDoll
 
 			var p = Contents.baseModel.Meshes[0].MeshParts[0];
 
-			QuatTransform[] transform = new QuatTransform[Contents.baseBoneData.BoneCount];
+			QuatTransform[] transform = ObjectListNodeMath.ScaledBindPose(Contents.baseBoneData, o.scaleData, o.scaleStartOffsetData, o.scaleEndOffsetData);
 			Matrix[] matrix = new Matrix[Contents.baseBoneData.BoneCount];
-
-			transform[0] = Contents.baseBoneData.BindPose[0];
-			for (int i = 1; i < Contents.baseBoneData.BoneCount; i++)
-			{
-				QuatTransform pose = Contents.baseBoneData.BindPose[i];
-				int parent = Contents.baseBoneData.SkeletonHierarchy[i];
-
-				Vector3 v = Vector3.Normalize(pose.Translation);
-				float f = pose.Translation.Length() * o.scaleData[parent].Z
-						+ o.scaleStartOffsetData[parent].Z
-						+ o.scaleEndOffsetData[parent].Z;
-				pose.Translation = v * f;
-
-				transform[i] = pose * transform[Contents.baseBoneData.SkeletonHierarchy[i]];
-			}
 
 			// ScaleOffsetを計算する
 			PropertyWindowAdmin.SetScaleOffset(o, transform, transform);
 
-			for (int i = 0; i < Contents.baseBoneData.BoneCount; i++)
-			{
-				matrix[i] = Contents.InverseBindPoseMatrix[i] *
-							Matrix.CreateScale(o.scaleData[i]) *
-							(Matrix.CreateFromQuaternion(transform[i].Rotation) *
-							 Matrix.CreateTranslation(transform[i].Translation));
-			}
+			ObjectListNodeMath.SkinMatrices(Contents.InverseBindPoseMatrix, o.scaleData, transform, matrix);
 
 			var vertexData = o.GetVertexData_read();
 

@@ -28,7 +28,7 @@ namespace DesignDoll
             }
         }
 
-        //スケールを反映したポーズなしの骨（ModelSize.Recalculationと同じ式）
+        //スケールを反映したポーズなしの骨（ModelSize.Recalculationでも使う）
         public static QuatTransform[] ScaledBindPose(BoneData bone, Vector3[] scale, Vector3[] startOffset, Vector3[] endOffset)
         {
             QuatTransform[] transform = new QuatTransform[bone.BoneCount];
@@ -75,7 +75,7 @@ namespace DesignDoll
             return result;
         }
 
-        //スキニング行列（ModelSize.Recalculationと同じ式）
+        //スキニング行列（ModelSize.Recalculationでも使う）
         public static void SkinMatrices(IList<Matrix> inverseBindPose, Vector3[] scale, QuatTransform[] transform, Matrix[] result)
         {
             for (int i = 0; i < result.Length; i++)
