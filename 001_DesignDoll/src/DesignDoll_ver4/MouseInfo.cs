@@ -56,7 +56,7 @@ namespace DesignDoll
 				mouse_shift = true;
 			}
 
-			BeforeState.SetState(Mouse.GetState(), windowPosition, sour, dist);
+			BeforeState.SetState(XnaWindowsInput.GetMouseState(), windowPosition, sour, dist);
 			
 			MouseMoveX = BeforeState.X - AfterState.X;
 			MouseMoveY = BeforeState.Y - AfterState.Y;
@@ -133,7 +133,7 @@ namespace DesignDoll
 				PropertyWindow_Sketch.SketchToolActionMode = PropertyWindow_Sketch.SketchToolActionType.None;
 			}
 
-			AfterState.SetState(Mouse.GetState(), windowPosition, sour, dist);
+			AfterState.SetState(XnaWindowsInput.GetMouseState(), windowPosition, sour, dist);
 		}
 
 		//主にビューポートに対して使用する，マウスのアップデート処理．

@@ -190,6 +190,7 @@ namespace Interface
 				SetDeviceParameters.DeviceWindowHandle = windowHandle;
 				SetDeviceParameters.IsFullScreen = false;
 				SetDeviceParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
+				XnaWindowsGraphics.CreateDeviceWindow(2048, 2048);//MonoGame DesktopGL: GL の面になる隠れたウィンドウ (ResolutionAdmin の最大 2048)
 				GraphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.Reach, SetDeviceParameters);
 
 				Contents.Init(new GraphicsDeviceService(GraphicsDevice));

@@ -232,7 +232,7 @@ namespace Interface
         /// </summary>
         public static void Update()
         {
-            KeyboardBeforeState = Microsoft.Xna.Framework.Input.Keyboard.GetState();
+            KeyboardBeforeState = Microsoft.Xna.Framework.Input.XnaWindowsInput.GetKeyboardState();
 
             alt = KeyboardBeforeState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.LeftAlt);
             ctrl = KeyboardBeforeState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.LeftControl);
@@ -246,7 +246,7 @@ namespace Interface
             // プラスキーを見ていて、押したら+240
             if (KeyboardBeforeState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Add) &&
                 !KeyboardAfterState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Add)) KeyboardWheelDelta += 240;
-            KeyboardAfterState = Microsoft.Xna.Framework.Input.Keyboard.GetState();
+            KeyboardAfterState = Microsoft.Xna.Framework.Input.XnaWindowsInput.GetKeyboardState();
         }
 
     }

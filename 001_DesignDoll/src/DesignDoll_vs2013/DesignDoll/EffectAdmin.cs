@@ -372,7 +372,7 @@ namespace DesignDoll
                 XNAObject.MySpriteBatch.End();
                 MainWindow.setDefaultDepthStencilState();
 
-                MainWindow.GraphicsDevice.Present();
+                MainWindow.GraphicsDevice.Present(SourRect, DistRect, MainWindow.window.windowHandle);
             }
             catch (DeviceLostException)
             {
