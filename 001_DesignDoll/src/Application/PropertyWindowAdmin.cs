@@ -683,9 +683,10 @@ namespace DesignDoll
                     }
                 }
                 objNode.PoseUpdate();
-                if (objNode.type == PropertyWindowType.MODEL)
+                if (objNode.type == PropertyWindowType.MODEL && objNode.HideDefaultHandFlg != handCount > 0)
                 {
                     objNode.HideDefaultHandFlg = handCount > 0;
+                    objNode.RemakeDrawIndices();
                 }
                 if (objNode.type == PropertyWindowType.MODEL && handCount > 0)
                 {//手作成
@@ -761,9 +762,10 @@ namespace DesignDoll
                             * Matrix.CreateTranslation(objNode.rightHandRT[i].Translation));
                     }
                 }
-                if (objNode.type == PropertyWindowType.MODEL)
+                if (objNode.type == PropertyWindowType.MODEL && objNode.HideDefaultFootFlg != footCount > 0)
                 {
                     objNode.HideDefaultFootFlg = footCount > 0;
+                    objNode.RemakeDrawIndices();
                 }
                 if (objNode.type == PropertyWindowType.MODEL && footCount > 0)
                 {//足作成

@@ -37,6 +37,7 @@ namespace DesignDoll
         public static Plane HitPlane;
 
         static ModelMeshPart baseModelMesh;
+        static public ushort[] baseModelIndices;
         static BoundingSphere baseModelSphere;
         static public int baseModel_PosOffset = 0;
         static public int baseModel_NorOffset = 0;
@@ -92,6 +93,8 @@ namespace DesignDoll
                     baseModel_BlendWeightOffset = v.Offset;
                 }
             }
+            baseModelIndices = new ushort[baseModelMesh.IndexBuffer.IndexCount];
+            baseModelMesh.IndexBuffer.GetData(baseModelIndices);
             baseModelSphere = Contents.baseModel.Meshes[0].BoundingSphere;
             baseModelSphere.Radius *= 2;
 
@@ -330,9 +333,10 @@ namespace DesignDoll
             mat.Translation = Vector3.Zero;
             ray.Direction = Vector3.Transform(ray.Direction, mat);
 
+            //baseModelのインデックスバッファは描画でモデルごとのものに書き換わるので、元の写しを使う
             var indexBuffer = meshPart.IndexBuffer;
-            ushort[] indiceBuffer = new ushort[indexBuffer.IndexCount];
-            indexBuffer.GetData(indiceBuffer);
+            ushort[] indiceBuffer = meshPart == baseModelMesh ? baseModelIndices : new ushort[indexBuffer.IndexCount];
+            if (meshPart != baseModelMesh) indexBuffer.GetData(indiceBuffer);
             var max = meshPart.PrimitiveCount * 3;
             for (int i = 0; i < max; i += 3)
             {
@@ -340,21 +344,12 @@ namespace DesignDoll
                 int index1 = indiceBuffer[i + 1];
                 int index2 = indiceBuffer[i + 2];
 
-                if (HideDefaultHandFlg && (
-                    ModelParts.HandFlgList[index0] || 
-                    ModelParts.HandFlgList[index1] || 
-                    ModelParts.HandFlgList[index2])) continue;
-                if (HideDefaultFootFlg && (
-                    ModelParts.FootFlgList[index0] || 
-                    ModelParts.FootFlgList[index1] || 
-                    ModelParts.FootFlgList[index2])) continue;
+                if (ObjectListNodeMath.HiddenTriangle(index0, index1, index2, HideDefaultHandFlg, HideDefaultFootFlg,
+                    setParts == ModelParts.ClickParts.None && !o.TempVisiblePartsAllTrueFlg ? o.VisiblePartsFlg : null,
+                    ModelParts.HandFlgList, ModelParts.FootFlgList, ModelParts.DrawPartsList)) continue;
 
                 if (setParts == ModelParts.ClickParts.None)
                 {
-                    if (!o.TempVisiblePartsAllTrueFlg &&
-                       !(o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[index0]] &&
-                         o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[index1]] &&
-                         o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[index2]])) continue;
                     HitTest(new int[] { index0, index2, index1 }, ray, o, vertexData1, vertexData2, 
                             boneMat, world, ModelParts.ClickPartsList[index0]);
                 }

@@ -726,6 +726,7 @@ namespace DesignDoll
                     }
 
                     Contents.baseModel.Meshes[0].MeshParts[0].VertexBuffer.SetData(o.GetVertexData_read());
+                    Contents.baseModel.Meshes[0].MeshParts[0].IndexBuffer.SetData(o.DrawIndices);
                     Contents.baseModel.Meshes[0].Draw();
                 }
             }

@@ -28,6 +28,30 @@ namespace DesignDoll
             }
         }
 
+        //Collision.HitTestHelperが飛ばす三角形か（隠した手・足の頂点、表示しないパーツの頂点を含む。visiblePartsがnullならパーツは見ない）
+        public static bool HiddenTriangle(int index0, int index1, int index2, bool hideHand, bool hideFoot, bool[] visibleParts,
+            bool[] handFlg, bool[] footFlg, ModelParts.DrawParts[] drawParts)
+        {
+            return hideHand && (handFlg[index0] || handFlg[index1] || handFlg[index2])
+                || hideFoot && (footFlg[index0] || footFlg[index1] || footFlg[index2])
+                || visibleParts != null && !(visibleParts[(int)drawParts[index0]] && visibleParts[(int)drawParts[index1]] && visibleParts[(int)drawParts[index2]]);
+        }
+
+        //描画するインデックス：HiddenTriangleの三角形を縮退させる（三つとも同じ頂点、数は変えない）
+        public static ushort[] VisibleIndices(ushort[] indices, bool hideHand, bool hideFoot, bool[] visibleParts,
+            bool[] handFlg, bool[] footFlg, ModelParts.DrawParts[] drawParts)
+        {
+            ushort[] result = (ushort[])indices.Clone();
+            for (int i = 0; i < result.Length; i += 3)
+            {
+                if (HiddenTriangle(result[i], result[i + 1], result[i + 2], hideHand, hideFoot, visibleParts, handFlg, footFlg, drawParts))
+                {
+                    result[i + 1] = result[i + 2] = result[i];
+                }
+            }
+            return result;
+        }
+
         //スケールを反映したポーズなしの骨（ModelSize.Recalculationでも使う）
         public static QuatTransform[] ScaledBindPose(BoneData bone, Vector3[] scale, Vector3[] startOffset, Vector3[] endOffset)
         {

@@ -79,6 +79,7 @@ namespace DesignDoll
         //パーツ毎の表示（ModelParts.DrawParts順）
         public bool[] VisiblePartsFlg;
         public bool TempVisiblePartsAllTrueFlg { get; private set; }
+        public ushort[] DrawIndices { get; private set; }//描画するbaseModelのインデックス（隠す三角形は縮退）
 
         //実効の種類ごとのタグ数（PropertyWindowTypeで引く）
         public int[] TagCount;
@@ -208,6 +209,7 @@ namespace DesignDoll
 
                 beforeHandData = new float[HandTagData.HAND_BEND_COUNT];
                 beforeFootData = new float[FootTagData.FOOT_BEND_COUNT];
+                RemakeDrawIndices();
             }
 
             KeyConfig.SetRightClickMenuCommand(this);
@@ -340,7 +342,15 @@ namespace DesignDoll
         public void VisiblePartsFlgApply()
         {
             TempVisiblePartsAllTrueFlg = VisiblePartsFlg.All(flg => flg);
+            RemakeDrawIndices();
             EffectAdmin.OneDrawFlg = true;
+        }
+
+        //パーツの表示・手と足を隠すフラグが変わった時（Collision.HitTestHelperと同じ三角形を隠す）
+        public void RemakeDrawIndices()
+        {
+            DrawIndices = ObjectListNodeMath.VisibleIndices(Collision.baseModelIndices, HideDefaultHandFlg, HideDefaultFootFlg, VisiblePartsFlg,
+                ModelParts.HandFlgList, ModelParts.FootFlgList, ModelParts.DrawPartsList);
         }
 
         //-----------------------------------ボックス

@@ -282,6 +282,7 @@ namespace DesignDoll{
             Interface.MainWindow.GraphicsDevice.SetVertexBuffer(null);
             Contents.baseModel.Meshes[0].MeshParts[0].Effect.CurrentTechnique = Contents.baseModel.Meshes[0].Effects[0].Techniques["PaintDepth"];
             Contents.baseModel.Meshes[0].MeshParts[0].VertexBuffer.SetData<VertexC4D_baseModel>(paintObj.GetVertexData_read());
+            Contents.baseModel.Meshes[0].MeshParts[0].IndexBuffer.SetData(paintObj.DrawIndices);
             Contents.baseModel.Meshes[0].Draw();
         }
 
