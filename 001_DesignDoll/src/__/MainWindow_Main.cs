@@ -274,8 +274,8 @@ namespace Interface
 						"Product: " + info.ProductName + Environment.NewLine +
 						"ProductVersion: " + info.ProductVersion + Environment.NewLine +
 						download_ver +
-						"Pipeline Library Version: " + System.Diagnostics.FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + @"\PiplineLibrary.dll").FileVersion + Environment.NewLine +
-						"Contents Reader Version: " + System.Diagnostics.FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + @"\XNAContentsReader.dll").FileVersion + Environment.NewLine + Environment.NewLine +
+						"Pipeline Library Version: " + BugReport.GetFileVersion("PiplineLibrary.dll") + Environment.NewLine +
+						"Contents Reader Version: " + BugReport.GetFileVersion("XNAContentsReader.dll") + Environment.NewLine + Environment.NewLine +
 						"OS: " + Environment.OSVersion.VersionString + Environment.NewLine +
 						"Language: " + info.Language + Environment.NewLine + Environment.NewLine +
 						"Copyright 2011-" + SplashScreen.year + " Telvarix. All Rights Reserved." + Environment.NewLine;

@@ -72,8 +72,8 @@ namespace Interface
 				+ "PrivateBuild: " + fileInfo.IsPrivateBuild + Environment.NewLine
 				+ "SpecialBuild: " + fileInfo.IsSpecialBuild + Environment.NewLine
 				// ----------------------------------
-				+ "Pipeline Library Version: " + FileVersionInfo.GetVersionInfo(System.IO.Directory.GetCurrentDirectory() + @"\PiplineLibrary.dll").FileVersion + Environment.NewLine
-				+ "Contents Reader Version: " + FileVersionInfo.GetVersionInfo(System.IO.Directory.GetCurrentDirectory() + @"\XNAContentsReader.dll").FileVersion + Environment.NewLine
+				+ "Pipeline Library Version: " + GetFileVersion("PiplineLibrary.dll") + Environment.NewLine
+				+ "Contents Reader Version: " + GetFileVersion("XNAContentsReader.dll") + Environment.NewLine
 				+ Environment.NewLine;
 
 			// Video情報
@@ -104,6 +104,15 @@ namespace Interface
 
 			// 保存したフォルダを開く
 			Process.Start("EXPLORER.EXE", ReportFilePath);
+		}
+
+		/// <summary>
+		/// カレントディレクトリにあるファイルのバージョン (ファイルが無ければ"-")
+		/// </summary>
+		public static string GetFileVersion(string fileName)
+		{
+			string path = System.IO.Directory.GetCurrentDirectory() + @"\" + fileName;
+			return File.Exists(path) ? FileVersionInfo.GetVersionInfo(path).FileVersion : "-";
 		}
 	}
 }
