@@ -105,10 +105,6 @@ namespace Interface
 							}
 							Clipboard.SetImage(imageSource);
 						}
-						else
-						{
-							break;
-						}
 					}
 					catch
 					{
