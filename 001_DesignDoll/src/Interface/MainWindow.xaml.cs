@@ -338,7 +338,11 @@ namespace Interface
 				string[] args = null;
 				if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
 				{
-					args = System.Environment.GetCommandLineArgs();
+					args = new string[int.Parse(System.Environment.GetEnvironmentVariable("ClickOnce_ActivationData_Count"))];
+					for (int i = 0; i < args.Length; i++)
+					{
+						args[i] = System.Environment.GetEnvironmentVariable("ClickOnce_ActivationData_" + i);
+					}
 				}
 				else
 				{
