@@ -33,7 +33,8 @@ namespace DesignDoll
 			float x_max = float.MinValue;
 			float y_max = float.MinValue;
 			float z_max = float.MinValue;
-			var view = Matrix.CreateLookAt(Vector3.Normalize(viewVector), Vector3.Zero, Vector3.Up);
+			Vector3 up = Math.Abs(Vector3.Normalize(viewVector).Y) > 0.99f ? Vector3.Forward : Vector3.Up;//真上・真下から見るときはUpを上方向にできない
+			var view = Matrix.CreateLookAt(Vector3.Normalize(viewVector), Vector3.Zero, up);
 
 			if (ModelPositionList == null)
 			{
@@ -77,7 +78,7 @@ namespace DesignDoll
 
 				eyePos = Vector3.Transform(new Vector3((x_max + x_min) / 2, (y_max + y_min) / 2, (z_max + z_min) / 2), Matrix.Invert(view));
 				cameraPos = eyePos + viewVector * (maxFar * 0.5f);
-				setView = Matrix.CreateLookAt(cameraPos, eyePos, Vector3.Up);
+				setView = Matrix.CreateLookAt(cameraPos, eyePos, up);
 				setProjection = Matrix.CreateOrthographic(viewRange, viewRange, 1.0f, maxFar);
 			}
 		}

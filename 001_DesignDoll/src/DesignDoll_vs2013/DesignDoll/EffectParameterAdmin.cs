@@ -114,22 +114,21 @@ namespace DesignDoll
         /// </summary>
         public static void SetLightData()
         {
-            BoundingSphere? target = null;
+            //描画するモデルが無いときは原点の半径100の球を収める
+            ModelPosition[] noModel = { new ModelPosition() { Radius = 100 } };
             foreach (UC_ObjectListNode o in TCObject.ObjListPanel.Children)
             {
-                if (o.type != PropertyWindowType.MODEL || !o.ObjectDrawFlg || o.modelPosition.Radius == float.MinValue)
+                if (o.type == PropertyWindowType.MODEL && o.ObjectDrawFlg && o.modelPosition.Radius != float.MinValue)
                 {
-                    continue;
+                    noModel = null;
                 }
-                BoundingSphere sphere = new BoundingSphere(o.modelPosition.Center, o.modelPosition.Radius);
-                target = target == null ? sphere : BoundingSphere.CreateMerged(target.Value, sphere);
             }
 
             Vector3 lightDir = Interface.Properties.Settings.Default.MainLightDir;
             Matrix lightView, lightProjection;
-            Vector3 lightPosition;
+            Vector3 lightTarget, lightPosition;
             float lightFar;
-            GetLightMatrix(lightDir, target ?? new BoundingSphere(Vector3.Zero, 100), out lightView, out lightProjection, out lightPosition, out lightFar);
+            ModelPosition.GetOrthographicProjection(out lightView, out lightProjection, out lightTarget, out lightPosition, out lightFar, lightDir, noModel);
 
             foreach (Effect effect in sceneEffects)
             {
@@ -139,19 +138,6 @@ namespace DesignDoll
                 effect.Parameters["LightMaxFar"].SetValue(lightFar);
                 effect.Parameters["LightDir"].SetValue(-Vector3.Normalize(lightDir));
             }
-        }
-
-        /// <summary>
-        /// 光源の方向lightDir(光源へ向かう向き)から、targetを収める影用のビュー・平行投影を作る
-        /// </summary>
-        public static void GetLightMatrix(Vector3 lightDir, BoundingSphere target, out Matrix view, out Matrix projection, out Vector3 position, out float far)
-        {
-            Vector3 dir = Vector3.Normalize(lightDir);
-            float r = target.Radius * 1.5f;
-            position = target.Center + dir * r * 2;
-            far = r * 3;
-            view = Matrix.CreateLookAt(position, target.Center, Math.Abs(dir.Y) > 0.99f ? Vector3.Forward : Vector3.Up);
-            projection = Matrix.CreateOrthographic(r * 2, r * 2, r, far);
         }
 
         /// <summary>
