@@ -161,6 +161,7 @@ namespace DesignDoll
         {
             SetModelData(o);
             modelEffect.Parameters["MakeProjectionType"].SetValue((int)ShaderMakeProjectionType.NORMAL);
+            Contents.boxEffect.Parameters["MakeProjectionType"].SetValue((int)ShaderMakeProjectionType.NORMAL);
             modelEffect.Parameters["View"].SetValue(view);
             modelEffect.Parameters["Projection"].SetValue(projection);
         }
