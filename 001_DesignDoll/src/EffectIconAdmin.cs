@@ -157,6 +157,14 @@ namespace DesignDoll
 
             Mouse.OverrideCursor = null;
         }
+
+        /// 編集したエフェクトのアイコンを作り直して一覧を作り直す
+        public static void RemakeIcon(string path)
+        {
+            if (ImageSourceList != null) { ImageSourceList.Remove(path); }
+            File.Delete(System.IO.Path.ChangeExtension(path, ".png"));
+            MakeIconList(path);
+        }
         #endregion API
 
         #region Private

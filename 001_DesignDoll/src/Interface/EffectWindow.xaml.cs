@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -128,8 +127,7 @@ namespace Interface
 			else
 			{
 				MainWindow.UsingWriteStream(EffectAdmin.Settings, effectPath);
-				//アイコン画像は次回の一覧作成時に作り直す
-				File.Delete(Path.ChangeExtension(effectPath, ".png"));
+				EffectIconAdmin.RemakeIcon(effectPath);
 			}
 			EffectIconAdmin.Save("_effect", EffectAdmin.Settings);
 			Close();
