@@ -5,6 +5,7 @@ namespace DesignDoll
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Data;
     using System.Windows.Input;
     using System.Windows.Media;
 
@@ -173,6 +174,8 @@ namespace DesignDoll
         public UC_ObjectListNode(string name, string eyeBackColor, bool drawFlg, bool alphaDrawFlg, bool[] visiblePartsFlg, PropertyWindowType type)
         {
             InitializeComponent();
+            //名前の列は見出しの分割位置に合わせる
+            NameColumn.SetBinding(ColumnDefinition.WidthProperty, new Binding("Width") { Source = MainWindow.window.ObjectListSplitGrid_LeftLength });
 
             this.type = type;
             ObjectName = name;
