@@ -28,7 +28,7 @@ namespace DesignDoll
             }
         }
 
-        //Collision.HitTestHelperが飛ばす三角形か（隠した手・足の頂点、表示しないパーツの頂点を含む。visiblePartsがnullならパーツは見ない）
+        //Collision.HitTestHelperが飛ばす三角形か・OBJ出力で省く三角形か（隠した手・足の頂点、表示しないパーツの頂点を含む。visiblePartsがnullならパーツは見ない）
         public static bool HiddenTriangle(int index0, int index1, int index2, bool hideHand, bool hideFoot, bool[] visibleParts,
             bool[] handFlg, bool[] footFlg, ModelParts.DrawParts[] drawParts)
         {

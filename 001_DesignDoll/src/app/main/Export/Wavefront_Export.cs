@@ -590,13 +590,11 @@ namespace DesignDoll
                 int c2 = ModelParts.data.ChangeUVTable[p2];
 
                 // 消された頂点を参照したポリゴンは作成しない
-                if (!(o.HideDefaultHandFlg && (ModelParts.HandFlgList[c0] || ModelParts.HandFlgList[c1] || ModelParts.HandFlgList[c2])) && !(o.HideDefaultFootFlg && (ModelParts.FootFlgList[c0] || ModelParts.FootFlgList[c1] || ModelParts.FootFlgList[c2])))
+                if (!ObjectListNodeMath.HiddenTriangle(c0, c1, c2, o.HideDefaultHandFlg, o.HideDefaultFootFlg, o.VisiblePartsFlg,
+                    ModelParts.HandFlgList, ModelParts.FootFlgList, ModelParts.DrawPartsList))
                 {
-                    if ((o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[c0]] && o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[c1]] && o.VisiblePartsFlg[(int)ModelParts.DrawPartsList[c2]]))
-                    {
-                        // 表と裏を調整
-                        IndexList.Add(new WavefrontIndexNode(p0 - offset[p0], p2 - offset[p2], p1 - offset[p1], true));
-                    }
+                    // 表と裏を調整
+                    IndexList.Add(new WavefrontIndexNode(p0 - offset[p0], p2 - offset[p2], p1 - offset[p1], true));
                 }
             }
             WavefrontIndexNode.totalFaceOffset += vertexIndex;
