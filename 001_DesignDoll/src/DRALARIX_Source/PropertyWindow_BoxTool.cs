@@ -1245,7 +1245,7 @@ namespace DesignDoll
                                     invWorld.Translation = Vector3.Zero;
 
                                     Vector3 len = Vector3.Transform((ray.Position + ray.Direction * (float)hit.Value - ClickPos), invWorld);
-                                    Vector3 basePos = TempBasePositionData;
+                                    Vector3 basePos = Vector3.Transform(ClickPos, CreateTargeNode[i].InvertWorldMatrix);
                                     int useIndex = CreateNum[i];
 
                                     // グリッドにそって設定する
