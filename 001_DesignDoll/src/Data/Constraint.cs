@@ -425,7 +425,7 @@ namespace DesignDoll
 		public ConstraintData(ConstType type, Vector2 AxisX, float positiveAngle, float negativeAngle)
 		{
 			axisX = AxisX;
-			axisY = new Vector2(AxisX.Y, AxisX.X);
+			axisY = new Vector2(-AxisX.Y, AxisX.X);
 			PositiveAngle = positiveAngle;
 			NegativeAngle = negativeAngle;
 			this.type = type;
