@@ -72,9 +72,9 @@ namespace DesignDoll
             {
                 MyMessageBox.Show(MainWindow.window, Interface.Properties.Resources.message_administratorError);
             }
-            catch
+            catch (Exception e)
             {
-
+                MyMessageBox.Show(MainWindow.window, e.Message);
             }
         }
 
@@ -210,6 +210,7 @@ namespace DesignDoll
                     TwdNode node = null;
 
                     MainWindow.UsingReadStream(file.FullName, ref node);
+                    if (node == null) continue;//読み込めないファイルは飛ばす
 
                     //サムネイルを使うかの分かれ道
                     if (node.thumbnail != null)
