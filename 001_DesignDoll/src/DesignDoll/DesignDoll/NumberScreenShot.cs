@@ -97,7 +97,7 @@ namespace DesignDoll
             if (targetWidth != 0 && targetHeight != 0 && !float.IsNaN(targetWidth) && !float.IsNaN(targetHeight))
             {
                 // アスペクト比に合わせて切り抜きをする
-                float r = 1f * renderTargetHeight / sourRect.Width;
+                float r = 1f * renderTargetHeight / renderTargetWidth;
                 if (r < 1f * targetHeight / targetWidth)
                 {
                     sourRect.Width = Math.Max(1, (int)(1f * renderTargetHeight * targetWidth / targetHeight));
@@ -267,10 +267,12 @@ namespace DesignDoll
                 }
                 catch (System.UnauthorizedAccessException)
                 {
+                    MainWindow.DrawMode = MainWindow.DrawModeType.Normal;
                     MyMessageBox.Show(MainWindow.window, Properties.Resources.message_administratorError);
                 }
                 catch
                 {
+                    MainWindow.DrawMode = MainWindow.DrawModeType.Normal;
                     MyMessageBox.Show(MainWindow.window, string.Format(Properties.Resources.message_error, Properties.Resources.string_exportFile));
                 }
             }
