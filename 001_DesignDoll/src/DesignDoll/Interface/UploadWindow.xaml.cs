@@ -215,6 +215,7 @@ namespace Interface {
 
             Texture2D t2d = (Texture2D)RenderTargetAdmin.GetRenderTarget_Last(RenderTargetAdmin.RenderTargetType.UploadTexture);
             t2d.SaveAsPng(pngStream, 500, 500);
+            pngStream.Position = 0;
 
             ImageBrush ib = new ImageBrush();
             ib.ImageSource = BitmapFrame.Create(pngStream);
