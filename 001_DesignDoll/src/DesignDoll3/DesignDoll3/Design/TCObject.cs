@@ -458,7 +458,11 @@ namespace DesignDoll
                     }
                     if (newIndex != -1 && MaxIndex != -1) break;
                 }
-                if (MaxIndex == -1) return;
+                if (MaxIndex == -1)
+                {
+                    UndoAdmin.EndUndo();
+                    return;
+                }
 
                 int minIndex = Math.Min(MaxIndex, newIndex);
                 int maxIndex = Math.Max(MaxIndex, newIndex);
