@@ -678,9 +678,12 @@ namespace DesignDoll
                         {
                             if (drawType != MainGraphicDeviceDrawType.FOOTICON || o.IsSelected)
                             {
-                                MainWindow.GraphicsDevice.SetVertexBuffer(null);
-                                EffectParameterAdmin.SetModelData(o);
-                                MeshDraw(o, drawType, false, false, false, skipSimpleModel);
+                                if (!Twd.DrawThumnailSelectObjectFlg || o.IsSelected)
+                                {
+                                    MainWindow.GraphicsDevice.SetVertexBuffer(null);
+                                    EffectParameterAdmin.SetModelData(o);
+                                    MeshDraw(o, drawType, false, false, false, skipSimpleModel);
+                                }
                             }
                         }
                     }
