@@ -188,10 +188,12 @@ namespace DesignDoll
                     RenderTargetAdmin.GetRenderTarget_Last(RenderTargetAdmin.RenderTargetType.EffectIcon).SaveAsPng(fs, ICON_RENDER_SIZE, ICON_RENDER_SIZE);
 
                     PngBitmapEncoder encoder = new PngBitmapEncoder();
-                    BitmapFrame bf = BitmapFrame.Create(fs);
+                    fs.Position = 0;
+                    BitmapFrame bf = BitmapFrame.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 
                     bf.Freeze();
                     encoder.Frames.Add(bf);
+                    fs.SetLength(0);
                     encoder.Save(fs);
                     ImageSourceList.Add(path, bf);
                 }
