@@ -382,6 +382,7 @@ namespace Interface
 				if (multiSampleCount < SetDeviceParameters.MultiSampleCount)
 				{
 					MyMessageBox.Show(window, Properties.Resources.message_antialiasingError);
+					DrawStopFlg = false;
 					return;
 				}
 
@@ -395,6 +396,7 @@ namespace Interface
 							  "  height=" + dm.Height + "\n";
 				}
 				MyMessageBox.Show(window, errstr);
+				DrawStopFlg = false;
 
 				return;
 			}
