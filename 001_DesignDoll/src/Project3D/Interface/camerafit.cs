@@ -52,7 +52,7 @@ namespace Interface
             vector = Vector3.Transform(vector, Matrix.CreateFromAxisAngle(side, MathHelper.ToRadians(angleH)));
             Vector3 eye = center + vector * radius;
             Quaternion quaternion = Quaternion.CreateFromAxisAngle(vector, MathHelper.ToRadians(roll));
-            Matrix viewMatrix = Matrix.CreateLookAt(eye, center, Vector3.Transform(Vector3.Up, quaternion));
+            Matrix viewMatrix = Matrix.CreateLookAt(eye, center, Vector3.Transform(Vector3.Cross(side, vector), quaternion));
 
             //理想何方体でProject
             //この時点でRadiusは理想行動体サイズの半分なので、アスペクトを考えないなら*2.0fで平行投影作る思想で。
