@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
+using System.Globalization;
 using Microsoft.Win32;
 
 namespace DesignDoll
@@ -330,9 +331,9 @@ namespace DesignDoll
                     {
                         string[] splitList = splitEX(line.Substring(2));
                         positionList.Add(new Vector3(
-                            float.Parse(splitList[0]),
-                            float.Parse(splitList[1]),
-                            float.Parse(splitList[2])));
+                            float.Parse(splitList[0], CultureInfo.InvariantCulture),
+                            float.Parse(splitList[1], CultureInfo.InvariantCulture),
+                            float.Parse(splitList[2], CultureInfo.InvariantCulture)));
                     }
                     line = reader.ReadLine();
                 }
