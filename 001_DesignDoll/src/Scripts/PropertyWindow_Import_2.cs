@@ -106,7 +106,7 @@ namespace DesignDoll
                     {
                         if (faceNum == checkFaceNum) continue;
                         Vector3 otherNormal = tagData.tempNormalList[checkFaceNum];
-                        if (Vector3.Dot(otherNormal, tagData.tempNormalList[faceNum]) < angle) continue;
+                        if (!(Vector3.Dot(otherNormal, tagData.tempNormalList[faceNum]) >= angle)) continue;
                         normal += otherNormal * tagData.tempTriangleAreaList[checkFaceNum];
                     }
 
