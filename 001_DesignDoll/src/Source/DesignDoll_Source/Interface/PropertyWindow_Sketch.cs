@@ -212,7 +212,7 @@ namespace DesignDoll{
             }
 
             //もし深度での描画タイプの確認チェックボックスにチェックが入っていなければ(UIで可視化されていなければ)、現在のオブジェクトでの深度をベイクする。
-            if (!Interface.MainWindow.window.CheckBox_SkechFace.IsChecked) makePaintDepthTexture();
+            if (paintObj != null && !Interface.MainWindow.window.CheckBox_SkechFace.IsChecked) makePaintDepthTexture();
         }
 
         /// <summary>
