@@ -158,6 +158,10 @@ namespace DesignDoll
                         // エフェクトの反映
                         ef3D.CurrentTechnique.Passes[0].Apply();
                         Interface.MainWindow.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, totalVertexCount, 0, totalPolygonCount);
+                        Interface.MainWindow.GraphicsDevice.SetVertexBuffer(null);
+                        Interface.MainWindow.GraphicsDevice.Indices = null;
+                        newVertexBuffer.Dispose();
+                        newIndexBuffer.Dispose();
                     }
                 }
             }
