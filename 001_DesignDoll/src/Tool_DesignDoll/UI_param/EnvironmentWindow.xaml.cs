@@ -423,7 +423,8 @@ namespace Interface
 
 
 			if (splash != null) splash.ProgressMsg = "Start Timer";
-			MainWindow.timer.Interval = TimeSpan.FromSeconds(1d / settings.FPS);
+			if (settings.FPS > 0)
+				MainWindow.timer.Interval = TimeSpan.FromSeconds(1d / settings.FPS);
 
 			if (settings.ShowCameraIconCheck)
 				MainWindow.window.CameraHelperIconPanel.Visibility = Visibility.Visible;
