@@ -33,7 +33,7 @@ namespace DesignDoll
             {
                 foreach (UC_Tag tag in node.TagPanel.Children)
                 {
-                    if (tag.IsSelected)
+                    if (this.type == tag.type && tag.IsSelected)
                     {
                         Data d = AllData.GetData(tag.DataKey);
                         if (index1 == -1 && index2 == -1)
