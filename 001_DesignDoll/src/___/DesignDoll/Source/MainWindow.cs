@@ -94,7 +94,7 @@ namespace Interface
 				{
 					return;
 				}
-				if (text4.Length < 30 && text4[0] == 'D' && text4[1] == 'A')
+				if (text4.Length < 30 && text4.Length > 1 && text4[0] == 'D' && text4[1] == 'A')
 				{
 					Download.DAnumber = text4;
 					return;
@@ -460,7 +460,7 @@ namespace Interface
 				return;
 			}
 			string text = Clipboard.GetText();
-			if (text == "" || text.Length > 30 || text[0] != 'D' || text[1] != 'A')
+			if (text.Length < 2 || text.Length > 30 || text[0] != 'D' || text[1] != 'A')
 			{
 				return;
 			}
