@@ -31,13 +31,26 @@ namespace DesignDoll
             float qa, qb;
             midperpendicular(mid, end, out qa, out qb);
 
-            if (Math.Abs(pa - qa) < 0.00001)
+            if ((float.IsInfinity(pa) && float.IsInfinity(qa)) || Math.Abs(pa - qa) < 0.00001)
             {
                 throw new ApplicationException("make circle error");
             }
 
-            center.X = (qb - pb) / (pa - qa);
-            center.Y = pa * center.X + pb;
+            if (float.IsInfinity(pa))
+            {
+                center.X = pb;
+                center.Y = qa * center.X + qb;
+            }
+            else if (float.IsInfinity(qa))
+            {
+                center.X = qb;
+                center.Y = pa * center.X + pb;
+            }
+            else
+            {
+                center.X = (qb - pb) / (pa - qa);
+                center.Y = pa * center.X + pb;
+            }
 
             radius = (float)Math.Sqrt(Math.Pow(center.X - start.X, 2) +
                 Math.Pow(center.Y - start.Y, 2));
@@ -49,7 +62,7 @@ namespace DesignDoll
         }
 
         /// <summary>
-        /// 2点の垂直二等分線を求める。ただし2点を結ぶ直線の傾きがほぼ0なら傾き1、定数項0の直線にする
+        /// 2点の垂直二等分線を求める。ただし2点を結ぶ直線の傾きがほぼ0なら傾きを無限大、定数項を中点のx座標にする
         /// </summary>
         /// <param name="s">始点</param>
         /// <param name="e">終点</param>
@@ -60,8 +73,8 @@ namespace DesignDoll
             float m1 = (s.Y - e.Y) / (s.X - e.X);
             if (Math.Abs(m1) < 0.00001f)
             {
-                a = 1;
-                b = 0;
+                a = float.PositiveInfinity;
+                b = s.X + (e.X - s.X) / 2;
                 return;
             }
             float m2 = -1 / m1;
