@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Text;
 using System.Windows;
 using Microsoft.Xna.Framework;
@@ -169,14 +170,14 @@ namespace DesignDoll
                         for (int i = 0; i < VertexList.Count; i++)
                         {
                             Vector3 vec = VertexList[i].v;
-                            sw.WriteLine("v {0} {1} {2}", vec.X, vec.Y, vec.Z);
+                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
                         }
                         for (int k = 0; k < VertexList.Count; k++)
                         {
                             if (VertexList[k].vt != null)
                             {
                                 Vector2 uv = (Vector2)VertexList[k].vt;
-                                sw.WriteLine("vt {0} {1}", uv.X, (1 - uv.Y));
+                                sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}", uv.X, (1 - uv.Y)));
                             }
                         }
 
@@ -228,35 +229,35 @@ namespace DesignDoll
 
                                             vec = thisData.basePositionData[k];
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + xVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + yVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + zVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + xVec + yVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + xVec + zVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + yVec + zVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
 
                                             vec = thisData.basePositionData[k] + xVec + yVec + zVec;
                                             vec = Vector3.Transform(vec, o.worldMatrix);
-                                            sw.WriteLine("v " + vec.X + " " + vec.Y + " " + vec.Z);
+                                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vec.X, vec.Y, vec.Z));
                                         }
                                     }
                                 }
@@ -328,7 +329,7 @@ namespace DesignDoll
                                     foreach (Vector3 vec in thisData.positionList)
                                     {
                                         Vector3 v = Vector3.Transform(vec, thisData.DrawMat);
-                                        sw.WriteLine("v " + v.X + " " + v.Y + " " + v.Z);
+                                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", v.X, v.Y, v.Z));
                                     }
                                     sw.WriteLine("mtllib " + FileName + ".mtl");
                                     sw.WriteLine("usemtl Default");
