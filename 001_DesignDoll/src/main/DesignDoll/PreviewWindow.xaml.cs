@@ -356,7 +356,10 @@ namespace Interface
 			FolderExplorerBrowser.NavigationLog.ClearLog();
 			ExplorerBrowserGrid.Children.Clear();
 			Preview_WrapPanel.Children.Clear();
-			Load_FileList.Clear();
+			if (Load_FileList != null)
+			{
+				Load_FileList.Clear();
+			}
 
 			Preview_WrapPanel = null;
 			Load_FileList = null;
