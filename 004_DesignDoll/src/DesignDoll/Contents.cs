@@ -98,7 +98,7 @@ namespace DesignDoll
 
             // 予め素体のBindPoseの逆行列を作っておく
             temp1 = new Matrix[baseBoneData.BoneCount];
-            for (int i = 1; i < baseBoneData.BoneCount; i++)
+            for (int i = 0; i < baseBoneData.BoneCount; i++)
             {
                 ref var x = ref temp1[i];
                 x = Matrix.CreateFromQuaternion(baseBoneData.InverseBindPose[i].Rotation) *
@@ -108,7 +108,7 @@ namespace DesignDoll
 
             // 予め手のBindPoseの逆行列を作っておく
             temp2 = new Matrix[handBoneData.BoneCount];
-            for (int i = 1; i < handBoneData.BoneCount; i++)
+            for (int i = 0; i < handBoneData.BoneCount; i++)
             {
                 ref var x = ref temp2[i];
                 x = Matrix.CreateFromQuaternion(handBoneData.InverseBindPose[i].Rotation) *
