@@ -345,7 +345,7 @@ namespace Interface
 
             // これで衣装サムネと条件を合わせて生成
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(50.0f), aspect, Interface.Properties.Settings.Default.View_near, MainWindow.ViewMaxfar);
-            view = Matrix.CreateLookAt(eye, objPos, Vector3.Transform(Vector3.Up, rollquat));
+            view = Matrix.CreateLookAt(eye, objPos, Vector3.Transform(Vector3.Cross(cross, daxis), rollquat));
         }
 
         public static Matrix view;

@@ -178,7 +178,7 @@ namespace Interface
             Quaternion q = Quaternion.CreateFromAxisAngle(front, MathHelper.ToRadians(Camera.roll));
 
             //ビュー作成
-            view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Up, q));
+            view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Cross(rightSide, front), q));
         }
 
         //左右手の入れ替え

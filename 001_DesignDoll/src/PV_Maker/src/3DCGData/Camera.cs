@@ -144,7 +144,7 @@ namespace DesignDoll
             Quaternion rollQ = Quaternion.CreateFromAxisAngle(v, MathHelper.ToRadians(roll));
 
             // カメラの位置と注視点からビュー行列とプロジェクション行列算出
-            view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Up, rollQ));
+            view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Cross(cross, v), rollQ));
 
             if (Interface.MainWindow.window.SelectViewModeCheckBox.IsChecked == true)
             {

@@ -92,7 +92,7 @@ namespace DesignDoll
       camera_direction = Vector3.Transform(camera_direction, Matrix.CreateFromAxisAngle(cross, MathHelper.ToRadians(angleH)));
       cameraPos = eye + camera_direction * len;
       Quaternion rotate = Quaternion.CreateFromAxisAngle(camera_direction, MathHelper.ToRadians(roll));
-      view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Up, rotate));
+      view = Matrix.CreateLookAt(cameraPos, eye, Vector3.Transform(Vector3.Cross(cross, camera_direction), rotate));
 
       EffectParameterAdmin.ShaderMakeProjectionType shaderMakeProjectionType = EffectParameterAdmin.ShaderMakeProjectionType.NORMAL;
       Vector3 fakePerCenter = cameraPos;
