@@ -205,7 +205,8 @@ namespace Interface
 				sw = new Stopwatch();
 				timer = new DispatcherTimer();
 				timer.Tick += new EventHandler(dispatcherTimer_Tick);
-				timer.Interval = TimeSpan.FromSeconds(1.0 / (float)Properties.Settings.Default.FPS);
+				if (Properties.Settings.Default.FPS > 0)
+					timer.Interval = TimeSpan.FromSeconds(1.0 / (float)Properties.Settings.Default.FPS);
 				timer.Start();
 
 
