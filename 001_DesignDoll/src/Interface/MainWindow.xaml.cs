@@ -205,7 +205,8 @@ namespace Interface
 				sw = new Stopwatch();
 				timer = new DispatcherTimer();
 				timer.Tick += new EventHandler(dispatcherTimer_Tick);
-				timer.Interval = TimeSpan.FromSeconds(1.0 / (float)Properties.Settings.Default.FPS);
+				if (Properties.Settings.Default.FPS > 0)
+					timer.Interval = TimeSpan.FromSeconds(1.0 / (float)Properties.Settings.Default.FPS);
 				timer.Start();
 
 
@@ -382,6 +383,7 @@ namespace Interface
 				if (multiSampleCount < SetDeviceParameters.MultiSampleCount)
 				{
 					MyMessageBox.Show(window, Properties.Resources.message_antialiasingError);
+					DrawStopFlg = false;
 					return;
 				}
 
@@ -395,6 +397,7 @@ namespace Interface
 							  "  height=" + dm.Height + "\n";
 				}
 				MyMessageBox.Show(window, errstr);
+				DrawStopFlg = false;
 
 				return;
 			}
