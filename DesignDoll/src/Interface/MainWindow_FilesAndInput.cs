@@ -21,43 +21,42 @@ namespace Interface
 	{
 		private void LayoutRoot_Drop(object sender, DragEventArgs e)
 		{
-			string[] array = e.Data.GetData(DataFormats.FileDrop) as string[];
-			if (array != null && array.Length != 0)
+			string[] droppedFiles = e.Data.GetData(DataFormats.FileDrop) as string[];
+			if (droppedFiles != null && droppedFiles.Length != 0)
 			{
-				string text = array[0];
-				string text2 = Path.GetExtension(text).ToLower();
-				string text3;
-				if ((text3 = text2) != null)
+				string filePath = droppedFiles[0];
+				string extension = Path.GetExtension(filePath).ToLower();
+				if (extension != null)
 				{
-					if (!(text3 == ".twd"))
+					if (!(extension == ".twd"))
 					{
-						if (!(text3 == ".obj"))
+						if (!(extension == ".obj"))
 						{
-							if (text3 != ".bmp" && !(text3 == ".gif") && !(text3 == ".jpg") && !(text3 == ".jpeg") && !(text3 == ".png") && !(text3 == ".tif") && !(text3 == ".ico") && !(text3 == ".wmp"))
+							if (extension != ".bmp" && !(extension == ".gif") && !(extension == ".jpg") && !(extension == ".jpeg") && !(extension == ".png") && !(extension == ".tif") && !(extension == ".ico") && !(extension == ".wmp"))
 							{
 								return;
 							}
 							if (PropertyWindowAdmin.SelectPropertyWindow == 6)
 							{
-								PropertyWindow_Sketch.TextureDrop(text);
+								PropertyWindow_Sketch.TextureDrop(filePath);
 								return;
 							}
 							if (window.CustomCameraExpander.IsExpanded && VisualTreeHelper.HitTest(this.CameraViewBorder, e.GetPosition(this.CameraViewBorder)) != null)
 							{
-								MyMessageBoxYesNo.Resulut myMessageBoxResult = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+								MyMessageBoxYesNo.Resulut myMessageBoxResult = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, extension));
 								if (myMessageBoxResult == MyMessageBoxYesNo.Resulut.YES)
 								{
-									BackGroundTexture.ReadImage(false, text);
+									BackGroundTexture.ReadImage(false, filePath);
 									return;
 								}
 								return;
 							}
 							else
 							{
-								MyMessageBoxYesNo.Resulut myMessageBoxResult2 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+								MyMessageBoxYesNo.Resulut myMessageBoxResult2 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, extension));
 								if (myMessageBoxResult2 == MyMessageBoxYesNo.Resulut.YES)
 								{
-									BackGroundTexture.ReadImage(true, text);
+									BackGroundTexture.ReadImage(true, filePath);
 									return;
 								}
 								return;
@@ -65,10 +64,10 @@ namespace Interface
 						}
 						else
 						{
-							MyMessageBoxYesNo.Resulut myMessageBoxResult3 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+							MyMessageBoxYesNo.Resulut myMessageBoxResult3 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, extension));
 							if (myMessageBoxResult3 == MyMessageBoxYesNo.Resulut.YES)
 							{
-								PropertyWindow_Import.ObjFileDropAction(text);
+								PropertyWindow_Import.ObjFileDropAction(filePath);
 								return;
 							}
 							return;
@@ -76,10 +75,10 @@ namespace Interface
 					}
 					else
 					{
-						MyMessageBoxYesNo.Resulut myMessageBoxResult4 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, text2));
+						MyMessageBoxYesNo.Resulut myMessageBoxResult4 = MyMessageBoxYesNo.Show(this, string.Format(global::Interface.Properties.Resources.message_importFile, extension));
 						if (myMessageBoxResult4 == MyMessageBoxYesNo.Resulut.YES)
 						{
-							Twd.ReadTwd(true, text, true, true);
+							Twd.ReadTwd(true, filePath, true, true);
 							return;
 						}
 						return;
@@ -89,28 +88,28 @@ namespace Interface
 			}
 			if (e.Data.GetDataPresent(DataFormats.Text))
 			{
-				string text4 = e.Data.GetData(DataFormats.Text) as string;
-				if (text4 == "")
+				string droppedText = e.Data.GetData(DataFormats.Text) as string;
+				if (droppedText == "")
 				{
 					return;
 				}
-				if (text4.Length < 30 && text4.Length > 1 && text4[0] == 'D' && text4[1] == 'A')
+				if (droppedText.Length < 30 && droppedText.Length > 1 && droppedText[0] == 'D' && droppedText[1] == 'A')
 				{
-					Download.DAnumber = text4;
+					Download.DAnumber = droppedText;
 					return;
 				}
-				if (text4.Contains("http://gallery.example/works/portfolio-items/"))
+				if (droppedText.Contains("http://gallery.example/works/portfolio-items/"))
 				{
-					Match match = new Regex("da\\d+").Match(text4);
+					Match match = new Regex("da\\d+").Match(droppedText);
 					if (match.Success)
 					{
 						Download.DAnumber = match.Value.Replace("da", "DA");
 						return;
 					}
 				}
-				else if (text4.Contains("http://gallery.example/works/wp-content/uploads/png/"))
+				else if (droppedText.Contains("http://gallery.example/works/wp-content/uploads/png/"))
 				{
-					Match match2 = new Regex("DA\\d+").Match(text4);
+					Match match2 = new Regex("DA\\d+").Match(droppedText);
 					if (match2.Success)
 					{
 						Download.DAnumber = match2.Value;
@@ -145,11 +144,11 @@ namespace Interface
 			{
 				using (MemoryStream memoryStream = new MemoryStream(Resource_Default.Properties.Resources.layoutSetting))
 				{
-					byte[] array = new byte[memoryStream.Length];
-					memoryStream.Read(array, 0, (int)memoryStream.Length);
+					byte[] buffer = new byte[memoryStream.Length];
+					memoryStream.Read(buffer, 0, (int)memoryStream.Length);
 					using (FileStream fileStream = File.Create(path))
 					{
-						fileStream.Write(array, 0, (int)memoryStream.Length);
+						fileStream.Write(buffer, 0, (int)memoryStream.Length);
 					}
 				}
 			}
@@ -159,11 +158,11 @@ namespace Interface
 			{
 				using (MemoryStream memoryStream2 = new MemoryStream(Resource_Default.Properties.Resources.keySetting))
 				{
-					byte[] array2 = new byte[memoryStream2.Length];
-					memoryStream2.Read(array2, 0, (int)memoryStream2.Length);
+					byte[] buffer = new byte[memoryStream2.Length];
+					memoryStream2.Read(buffer, 0, (int)memoryStream2.Length);
 					using (FileStream fileStream2 = File.Create(path))
 					{
-						fileStream2.Write(array2, 0, (int)memoryStream2.Length);
+						fileStream2.Write(buffer, 0, (int)memoryStream2.Length);
 					}
 				}
 			}
@@ -172,62 +171,62 @@ namespace Interface
 
 		public static string GetAppDataFilePath(GetAppDataFilePathType type)
 		{
-			string text = "";
+			string folder = "";
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string text2 = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, System.Windows.Forms.Application.ProductName);
-			string text3 = "";
+			string appFolder = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, System.Windows.Forms.Application.ProductName);
+			string oldFolder = "";
 			switch (type)
 			{
 			case GetAppDataFilePathType.effect:
-				text = text2 + "\\effect";
-				text3 = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\effect");
+				folder = appFolder + "\\effect";
+				oldFolder = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\effect");
 				break;
 			case GetAppDataFilePathType.layout:
-				text = text2 + "\\layout";
-				text3 = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\layout");
+				folder = appFolder + "\\layout";
+				oldFolder = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\layout");
 				break;
 			case GetAppDataFilePathType.keyconfig:
-				text = text2 + "\\keyconfig";
-				text3 = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\keyconfig");
+				folder = appFolder + "\\keyconfig";
+				oldFolder = string.Format("{0}\\{1}\\{2}", folderPath, System.Windows.Forms.Application.CompanyName, "デザインドール\\keyconfig");
 				break;
 			case GetAppDataFilePathType.start:
-				text = text2 + "\\start";
+				folder = appFolder + "\\start";
 				break;
 			case GetAppDataFilePathType.handLibrary:
-				text = text2 + "\\handLibrary";
+				folder = appFolder + "\\handLibrary";
 				break;
 			case GetAppDataFilePathType.footLibrary:
-				text = text2 + "\\footLibrary";
+				folder = appFolder + "\\footLibrary";
 				break;
 			case GetAppDataFilePathType.bugReport:
-				text = text2 + "\\bugReport";
+				folder = appFolder + "\\bugReport";
 				break;
 			}
-			if (!Directory.Exists(text2))
+			if (!Directory.Exists(appFolder))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(appFolder);
 			}
-			if (!Directory.Exists(text))
+			if (!Directory.Exists(folder))
 			{
-				if (text3 != "" && Directory.Exists(text3))
+				if (oldFolder != "" && Directory.Exists(oldFolder))
 				{
 					try
 					{
-						MainWindow.CopyDirectory(text3, text);
+						MainWindow.CopyDirectory(oldFolder, folder);
 					}
 					catch
 					{
 					}
 				}
-				if (!Directory.Exists(text))
+				if (!Directory.Exists(folder))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(folder);
 				}
 				if (type == GetAppDataFilePathType.effect)
 				{
 					try
 					{
-						string[] array = new string[]
+						string[] effectNames = new string[]
 						{
 							"Bronze",
 							"Glass",
@@ -251,15 +250,15 @@ namespace Interface
 							"Skin7",
 							"Skin8"
 						};
-						foreach (string str in array)
+						foreach (string str in effectNames)
 						{
 							using (MemoryStream memoryStream = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(str)))
 							{
-								byte[] array3 = new byte[memoryStream.Length];
-								memoryStream.Read(array3, 0, (int)memoryStream.Length);
-								using (FileStream fileStream = File.Create(text + "\\" + str + ".nef"))
+								byte[] buffer = new byte[memoryStream.Length];
+								memoryStream.Read(buffer, 0, (int)memoryStream.Length);
+								using (FileStream fileStream = File.Create(folder + "\\" + str + ".nef"))
 								{
-									fileStream.Write(array3, 0, (int)memoryStream.Length);
+									fileStream.Write(buffer, 0, (int)memoryStream.Length);
 								}
 							}
 						}
@@ -274,23 +273,23 @@ namespace Interface
 					{
 						for (int j = 1; j < 19; j++)
 						{
-							string text4 = "HandPreset" + j;
-							string text5 = text + "\\" + text4 + ".hld";
-							using (MemoryStream memoryStream2 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(text4)))
+							string presetName = "HandPreset" + j;
+							string presetPath = folder + "\\" + presetName + ".hld";
+							using (MemoryStream memoryStream2 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(presetName)))
 							{
-								byte[] array5 = new byte[memoryStream2.Length];
-								memoryStream2.Read(array5, 0, (int)memoryStream2.Length);
-								using (FileStream fileStream2 = File.Create(text5))
+								byte[] buffer = new byte[memoryStream2.Length];
+								memoryStream2.Read(buffer, 0, (int)memoryStream2.Length);
+								using (FileStream fileStream2 = File.Create(presetPath))
 								{
-									fileStream2.Write(array5, 0, (int)memoryStream2.Length);
+									fileStream2.Write(buffer, 0, (int)memoryStream2.Length);
 								}
 							}
 							HandLibraryNode handLibraryNode = null;
-							MainWindow.UsingReadStream<HandLibraryNode>(text5, ref handLibraryNode);
+							MainWindow.UsingReadStream<HandLibraryNode>(presetPath, ref handLibraryNode);
 							if (handLibraryNode != null)
 							{
-								handLibraryNode.fileName = text4 + ".hld";
-								MainWindow.UsingWriteStream(handLibraryNode, text5);
+								handLibraryNode.fileName = presetName + ".hld";
+								MainWindow.UsingWriteStream(handLibraryNode, presetPath);
 							}
 						}
 					}
@@ -304,23 +303,23 @@ namespace Interface
 					{
 						for (int k = 1; k < 6; k++)
 						{
-							string text6 = "FootPreset" + k;
-							string text7 = text + "\\" + text6 + ".fld";
-							using (MemoryStream memoryStream3 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(text6)))
+							string presetName = "FootPreset" + k;
+							string presetPath = folder + "\\" + presetName + ".fld";
+							using (MemoryStream memoryStream3 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(presetName)))
 							{
-								byte[] array7 = new byte[memoryStream3.Length];
-								memoryStream3.Read(array7, 0, (int)memoryStream3.Length);
-								using (FileStream fileStream3 = File.Create(text7))
+								byte[] buffer = new byte[memoryStream3.Length];
+								memoryStream3.Read(buffer, 0, (int)memoryStream3.Length);
+								using (FileStream fileStream3 = File.Create(presetPath))
 								{
-									fileStream3.Write(array7, 0, (int)memoryStream3.Length);
+									fileStream3.Write(buffer, 0, (int)memoryStream3.Length);
 								}
 							}
-							FootLibraryNode handLibraryNode2 = null;
-							MainWindow.UsingReadStream<FootLibraryNode>(text7, ref handLibraryNode2);
-							if (handLibraryNode2 != null)
+							FootLibraryNode footLibraryNode = null;
+							MainWindow.UsingReadStream<FootLibraryNode>(presetPath, ref footLibraryNode);
+							if (footLibraryNode != null)
 							{
-								handLibraryNode2.fileName = text6 + ".fld";
-								MainWindow.UsingWriteStream(handLibraryNode2, text7);
+								footLibraryNode.fileName = presetName + ".fld";
+								MainWindow.UsingWriteStream(footLibraryNode, presetPath);
 							}
 						}
 					}
@@ -333,22 +332,22 @@ namespace Interface
 			{
 				try
 				{
-					foreach (string text8 in new string[]
+					foreach (string effectName in new string[]
 					{
 						"_effect",
 						"_HandLibraryEffect",
 						"_FootLibraryEffect"
 					})
 					{
-						if (!File.Exists(text + "\\" + text8 + ".nef"))
+						if (!File.Exists(folder + "\\" + effectName + ".nef"))
 						{
-							using (MemoryStream memoryStream4 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(text8)))
+							using (MemoryStream memoryStream4 = new MemoryStream((byte[])global::Resource_Default.Properties.Resources.ResourceManager.GetObject(effectName)))
 							{
-								byte[] array9 = new byte[memoryStream4.Length];
-								memoryStream4.Read(array9, 0, (int)memoryStream4.Length);
-								using (FileStream fileStream4 = File.Create(text + "\\" + text8 + ".nef"))
+								byte[] buffer = new byte[memoryStream4.Length];
+								memoryStream4.Read(buffer, 0, (int)memoryStream4.Length);
+								using (FileStream fileStream4 = File.Create(folder + "\\" + effectName + ".nef"))
 								{
-									fileStream4.Write(array9, 0, (int)memoryStream4.Length);
+									fileStream4.Write(buffer, 0, (int)memoryStream4.Length);
 								}
 							}
 						}
@@ -358,7 +357,7 @@ namespace Interface
 				{
 				}
 			}
-			return text;
+			return folder;
 		}
 
 		public static void CopyDirectory(string sourceDirName, string destDirName)
